@@ -1,0 +1,75 @@
+using System;
+using System.Collections;
+
+namespace jp.ac.vallano.pepm.entity.xml
+{
+	/// <summary>
+	/// Summary description for VisualizationParametersXMLDAO.
+	/// </summary>
+	public class VisualizationParametersXMLDAO : ParametersXMLDAO
+	{
+		private static string XML_FOLDER = "xml/visualization";
+
+		public VisualizationParametersXMLDAO()
+		{
+			_xmlFolder = XML_FOLDER;
+		}
+
+		public void Save(VisualizationParameters parameters)
+		{
+			OpenXMLFile(parameters.Owner);
+			
+			RemoveAllParamters();
+
+			AddParameter("StartDate", parameters.StartDate.ToString() + "." + parameters.StartDate.Millisecond, DATE_TYPE);
+			AddParameter("EndDate", parameters.EndDate.ToString() + "." + parameters.EndDate.Millisecond, DATE_TYPE);
+
+			foreach (object p in parameters.GetParameterKeys())
+			{
+				AddParameter(p.ToString(), parameters.GetParameter(p.ToString()), CUSTOM_TYPE);
+			}
+
+			closeXMLFile();
+		}
+
+		public VisualizationParameters Load(string name)
+		{
+			VisualizationParameters vp = new VisualizationParameters();
+			OpenXMLFile(name);
+
+			vp.Owner = name;
+
+			string val = GetParameter("StartDate");
+			if (val != null)
+			{
+				vp.StartDate = DateTime.Parse(val);
+			}
+			else
+			{
+				vp.StartDate = DateTime.Now;
+			}
+
+			val = GetParameter("EndDate");
+			if (val != null)
+			{
+				vp.EndDate = DateTime.Parse(val);
+			}
+			else
+			{
+				vp.EndDate = DateTime.Now;
+			}
+
+			ArrayList list = GetCustomParams();
+			if (list != null)
+			{
+				for (int i=0; i<list.Count; i++)
+				{
+					CustomParam param = (CustomParam)list[i];
+					vp.SetParameter (param.Key, param.Value);
+				}
+			}
+
+			return vp;
+		}
+	}
+}

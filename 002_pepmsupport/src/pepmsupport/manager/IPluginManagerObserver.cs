@@ -1,0 +1,7 @@
+namespace jp.ac.vallano.pepm.manager
+{
+	public interface IPluginManagerObserver
+	{
+		void UpdateRealTimeScanners();
+	}
+}

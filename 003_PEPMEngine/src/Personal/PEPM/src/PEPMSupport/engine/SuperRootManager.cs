@@ -1,0 +1,147 @@
+using System;
+using FirebirdSql.Data.Firebird;
+using jp.ac.vallano.pepm.entity;
+using jp.ac.vallano.pepm.entity.db;
+using jp.ac.vallano.pepm.engine;
+
+namespace jp.ac.vallano.pepm.engine
+{
+    /// <summary>
+    /// SuperRootを管理するマネージャクラス
+    /// マネージャはシングルトンインスタンス
+    /// </summary>
+    public sealed class SuperRootManager
+    {
+        private static SuperRootManager instance = new SuperRootManager();
+
+        // SuperRoot
+        private static TargetFile _superRoot;
+
+        private volatile bool _superRootLock = false;
+
+        /// <summary>
+        /// SuperRootのディレクトリツリーのマネージャを返す
+        /// </summary>
+        public static SuperRootManager Instance
+        {
+            get
+            {
+                return instance;
+            }
+        }
+
+        /// <summary>
+        /// インスタンス生成時にスーパールートを作成
+        /// </summary>
+        static SuperRootManager()
+        {
+            _superRoot = new TargetFile();
+            _superRoot.AbsolutePath = "SUPER_ROOT";
+            _superRoot.IsDirectory = true;
+            _superRoot.Parent = null;
+        }
+
+        /// <summary>
+        /// SuperRootを返す
+        /// </summary>
+        /// <returns>SuperRoot</returns>
+        public TargetFile GetSuperRoot()
+        {
+            this.Wait();
+            return _superRoot;
+        }
+
+        /// <summary>
+        /// SuperRootを初期化
+        /// DBからファイルをロードする
+        /// </summary>
+        public void InitSuperRoot()
+        {
+            this.Wait();
+            this._superRootLock = true;
+            _superRoot.Children = null;  // 一度リセット
+            FbConnection conn = DBManager.GetFbConnection();
+            TargetFileUtil.BuildTreeFromDB(_superRoot, conn);
+            DBManager.CloseDBConnection(conn);
+            this._superRootLock = false;
+        }
+
+        /// <summary>
+        /// サブツリーの追加
+        /// </summary>
+        /// <param name="path">サブツリーの絶対パス</param>
+        /// <param name="valid">スーパールートに直接追加されるか</param>
+        public void AddSubTree(string path, bool valid, DateTime addedDate)
+        {
+            this.Wait();
+            this._superRootLock = true;
+            TargetFile subRoot = TargetFileUtil.BuildTree(path, _superRoot, valid, addedDate);
+
+            FbConnection conn = DBManager.GetFbConnection();
+            TargetFileUtil.AddTargetFileToDB(subRoot, conn);
+            DBManager.CloseDBConnection(conn);
+            this._superRootLock = false;
+        }
+
+        /// <summary>
+        /// スーパールート直下の指定時間から更新のあったサブツリーを更新する
+        /// </summary>
+        /// <param name="previousTime">指定時間</param>
+        public void UpdateTargetFolders(DateTime previousTime)
+        {
+            this.Wait();
+            this._superRootLock = true;
+            FbConnection conn = DBManager.GetFbConnection();
+            TargetFileUtil.UpdateTree(_superRoot, previousTime, conn);
+            DBManager.CloseDBConnection(conn);
+            this._superRootLock = false;
+        }
+
+        /// <summary>
+        /// サブツリーの削除
+        /// </summary>
+        /// <param name="path">削除するサブツリーの絶対パス</param>
+        public void DeleteSubTree(string path)
+        {
+            this.Wait();
+            this._superRootLock = true;
+            TargetFile tf = null;
+
+            // スーパールートからpathと一致するサブツリーを探す
+            for (int i = 0; i < _superRoot.Children.Count; i++)
+            {
+                tf = (TargetFile)_superRoot.Children[i];
+                if (tf.AbsolutePath.Equals(path))
+                {
+                    break;
+                }
+                else
+                {
+                    tf = null;
+                }
+            }
+
+            // 一致するサブツリーが見つからなければ何もしない
+            if (tf != null)
+            {
+                FbConnection conn = DBManager.GetFbConnection();
+                TargetFileUtil.DeleteTargetFileFromDB(tf, conn);
+                DBManager.CloseDBConnection(conn);
+            }
+            this._superRootLock = false;
+        }
+
+        /// <summary>
+        /// Super Root Lockのためのメソッド
+        /// </summary>
+        private void Wait()
+        {
+            do
+            {
+                // do nothing
+            } while (this._superRootLock);
+        }
+
+    }
+
+}
