@@ -10,7 +10,7 @@ using jp.ac.vallano.pepm.scan;
 using jp.ac.vallano.pepm.engine.ui;
 using jp.ac.vallano.pepm.entity;
 using jp.ac.vallano.pepm.entity.db;
-using FirebirdSql.Data.Firebird;
+using FirebirdSql.Data.FirebirdClient;
 
 namespace jp.ac.vallano.pepm.engine
 {
@@ -237,6 +237,7 @@ namespace jp.ac.vallano.pepm.engine
 		}
 
 		private void _quitMenuItem_Click(object sender, System.EventArgs e) {
+			this._notifyIcon.Visible = false;
 			this.Dispose();			
 		}
 

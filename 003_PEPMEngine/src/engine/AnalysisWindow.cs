@@ -69,7 +69,7 @@ namespace jp.ac.vallano.pepm.engine.ui
         private ArrayList _currentTargetFiles;
         private ArrayList _currentFileTypes;
         private System.Data.DataSet _visualizerParamDataSet;
-        private FirebirdSql.Data.Firebird.FbConnection _dbConn;
+        private FirebirdSql.Data.FirebirdClient.FbConnection _dbConn;
 		/// <summary>
 		/// Required designer variable.
 		/// </summary>

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Collections;
 using jp.ac.vallano.pepm.entity.db;
-using FirebirdSql.Data.Firebird;
+using FirebirdSql.Data.FirebirdClient;
 
 namespace jp.ac.vallano.pepm.entity
 {

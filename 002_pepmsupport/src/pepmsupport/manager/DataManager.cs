@@ -1,6 +1,6 @@
 using System;
 using System.Collections;
-using FirebirdSql.Data.Firebird;
+using FirebirdSql.Data.FirebirdClient;
 using jp.ac.vallano.pepm.entity;
 using jp.ac.vallano.pepm.entity.db;
 using jp.ac.vallano.pepm.entity.xml;

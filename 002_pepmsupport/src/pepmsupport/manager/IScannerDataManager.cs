@@ -1,4 +1,4 @@
-using FirebirdSql.Data.Firebird;
+using FirebirdSql.Data.FirebirdClient;
 using jp.ac.vallano.pepm.entity;
 
 namespace jp.ac.vallano.pepm.manager

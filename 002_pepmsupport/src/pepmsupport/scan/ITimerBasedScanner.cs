@@ -1,5 +1,5 @@
 using System;
-using FirebirdSql.Data.Firebird;
+using FirebirdSql.Data.FirebirdClient;
 using jp.ac.vallano.pepm.manager;
 using jp.ac.vallano.pepm.entity;
 

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Threading;
-using FirebirdSql.Data.Firebird;
+using FirebirdSql.Data.FirebirdClient;
 
 namespace jp.ac.vallano.pepm.entity.db
 {
@@ -97,6 +97,7 @@ namespace jp.ac.vallano.pepm.entity.db
 			sb.Database = DB_DIR + "/" + DB_NAME;
 			sb.ServerType = FbServerType.Embedded;
 			sb.Pooling = false;
+			sb.ClientLibrary = "fbclient";
 			return sb.ToString();
 		}
 

@@ -1,6 +1,6 @@
 using System;
 using System.Collections;
-using FirebirdSql.Data.Firebird;
+using FirebirdSql.Data.FirebirdClient;
 
 namespace jp.ac.vallano.pepm.entity.db
 {
@@ -42,7 +42,7 @@ namespace jp.ac.vallano.pepm.entity.db
 
 			try {
 				FbCommand cmd = new FbCommand(sql, conn);
-				int num = (int)cmd.ExecuteScalar();
+				int num = Convert.ToInt32(cmd.ExecuteScalar());
 				if (num > 0) {
 					rs = true;
 				}

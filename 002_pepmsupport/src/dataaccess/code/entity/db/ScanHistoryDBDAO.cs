@@ -1,5 +1,5 @@
 using System;
-using FirebirdSql.Data.Firebird;
+using FirebirdSql.Data.FirebirdClient;
 
 namespace jp.ac.vallano.pepm.entity.db
 {
@@ -33,7 +33,7 @@ namespace jp.ac.vallano.pepm.entity.db
 
 			try {
 				FbCommand cmd = new FbCommand(sql, conn);
-				int num = (int)cmd.ExecuteScalar();
+				int num = Convert.ToInt32(cmd.ExecuteScalar());
 				if (num > 0) {
 					rs = true;
 				}

@@ -1,5 +1,5 @@
 using System;
-using FirebirdSql.Data.Firebird;
+using FirebirdSql.Data.FirebirdClient;
 using jp.ac.vallano.pepm.entity;
 using jp.ac.vallano.pepm.entity.db;
 using jp.ac.vallano.pepm.engine;
@@ -127,6 +127,7 @@ namespace jp.ac.vallano.pepm.engine
                 FbConnection conn = DBManager.GetFbConnection();
                 TargetFileUtil.DeleteTargetFileFromDB(tf, conn);
                 DBManager.CloseDBConnection(conn);
+                _superRoot.Children.Remove(tf);
             }
             this._superRootLock = false;
         }

@@ -1,6 +1,6 @@
 using System;
 using System.Collections;
-using FirebirdSql.Data.Firebird;
+using FirebirdSql.Data.FirebirdClient;
 
 namespace jp.ac.vallano.pepm.entity.db
 {
@@ -45,7 +45,7 @@ namespace jp.ac.vallano.pepm.entity.db
                    "WHERE (RDB$RELATION_NAME = 'TARGET_FILE')" +
                    "AND RDB$VIEW_SOURCE IS NULL";
 				FbCommand cmd = new FbCommand(str1, conn);
-				int count = (int) cmd.ExecuteScalar();
+				int count = Convert.ToInt32(cmd.ExecuteScalar());
 						
 				if (count > 0) 
 				{
