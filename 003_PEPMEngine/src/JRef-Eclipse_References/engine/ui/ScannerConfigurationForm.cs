@@ -87,7 +87,6 @@ namespace jp.ac.vallano.pepm.engine.ui
             _realTimeScanners = realTimeScanners;
 			BuildScannerList();
 			BuildScannerTable();
-			UpdateScannerTable();
 			_selectedFileList = new System.Collections.ArrayList();
 			this._paramGroupBox.Text = NO_SCANNER;
 			UdateParamControls(false);
@@ -498,6 +497,7 @@ namespace jp.ac.vallano.pepm.engine.ui
 			table.Columns.Add(filenameColumn);
 
 			_scannersDataSet.Tables.Add(table);
+			UpdateScannerTable();
 
 			_scannersDataGrid.SetDataBinding(_scannersDataSet, TABLE);
 
