@@ -286,7 +286,8 @@ namespace jp.ac.vallano.pepm.engine.ui
 				+ _startDateDateTimePicker.Value.Day + " "
 				+ _startTimeDateTimePicker.Value.Hour + ":"
 				+ _startTimeDateTimePicker.Value.Minute + ":"
-				+ _startTimeDateTimePicker.Value.Second;
+				+ _startTimeDateTimePicker.Value.Second + "."
+				+ _startTimeDateTimePicker.Value.ToString("fffffff");
 			vp.StartDate = DateTime.Parse(formatString);
 
 			formatString = _endDateDateTimePicker.Value.Year + "/" 
@@ -294,7 +295,8 @@ namespace jp.ac.vallano.pepm.engine.ui
 				+ _endDateDateTimePicker.Value.Day + " "
 				+ _endTimeDateTimePicker.Value.Hour + ":"
 				+ _endTimeDateTimePicker.Value.Minute + ":"
-				+ _endTimeDateTimePicker.Value.Second;
+				+ _endTimeDateTimePicker.Value.Second + "."
+				+ _endTimeDateTimePicker.Value.ToString("fffffff");
 			vp.EndDate = DateTime.Parse(formatString);
 			
 			for( int i = 0; i < _propertyDataSet.Tables[TABLE].Rows.Count; i++){

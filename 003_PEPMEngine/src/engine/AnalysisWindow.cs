@@ -382,6 +382,7 @@ namespace jp.ac.vallano.pepm.engine.ui
             this._advancedParamButton.Name = "_advancedParamButton";
             this._advancedParamButton.TabIndex = 15;
             this._advancedParamButton.Text = "Advanced...";
+            this._advancedParamButton.Click += new System.EventHandler(this._configureButton_Click);
 			// 
 			// _visualizerParamDataGrid
 			// 
@@ -610,7 +611,7 @@ namespace jp.ac.vallano.pepm.engine.ui
             }
             else
             {
-                String[] absolutePathSplit = targetFile.AbsolutePath.Split('\\');
+                String[] absolutePathSplit = targetFile.AbsolutePath.Split('\\', '/');
                 if(absolutePathSplit.Length > 0)
                     displayLabel = absolutePathSplit[absolutePathSplit.Length - 1];
                 else
@@ -735,7 +736,7 @@ namespace jp.ac.vallano.pepm.engine.ui
 
             name = targetFile.AbsolutePath;
 
-            String[] nameSplit = targetFile.AbsolutePath.Split('\\');
+            String[] nameSplit = targetFile.AbsolutePath.Split('\\', '/');
             if (nameSplit.Length > 0)
                 name = nameSplit[nameSplit.Length - 1];
 
@@ -1037,7 +1038,7 @@ namespace jp.ac.vallano.pepm.engine.ui
 
         private DateTime getStartDateTime()
         {
-            String startDateTime = this._startDateDateTimePicker.Value.Year + "/" + _startDateDateTimePicker.Value.Month + "/" + _startDateDateTimePicker.Value.Day + " " + _startTimeDateTimePicker.Value.Hour+ ":"+ _startTimeDateTimePicker.Value.Minute + ":" + _startTimeDateTimePicker.Value.Second + "." + _endTimeDateTimePicker.Value.Millisecond;
+            String startDateTime = this._startDateDateTimePicker.Value.Year + "/" + _startDateDateTimePicker.Value.Month + "/" + _startDateDateTimePicker.Value.Day + " " + _startTimeDateTimePicker.Value.Hour+ ":"+ _startTimeDateTimePicker.Value.Minute + ":" + _startTimeDateTimePicker.Value.Second + "." + _startTimeDateTimePicker.Value.ToString("fffffff");
             return DateTime.Parse(startDateTime);
         }
         
@@ -1050,7 +1051,7 @@ namespace jp.ac.vallano.pepm.engine.ui
 
         private DateTime getEndDateTime()
         {
-            String endDateTime = this._endDateDateTimePicker.Value.Year + "/" + _endDateDateTimePicker.Value.Month + "/" + _endDateDateTimePicker.Value.Day + " " + _endTimeDateTimePicker.Value.Hour+ ":"+ _endTimeDateTimePicker.Value.Minute + ":" + _endTimeDateTimePicker.Value.Second+ "." + _endTimeDateTimePicker.Value.Millisecond;
+            String endDateTime = this._endDateDateTimePicker.Value.Year + "/" + _endDateDateTimePicker.Value.Month + "/" + _endDateDateTimePicker.Value.Day + " " + _endTimeDateTimePicker.Value.Hour+ ":"+ _endTimeDateTimePicker.Value.Minute + ":" + _endTimeDateTimePicker.Value.Second+ "." + _endTimeDateTimePicker.Value.ToString("fffffff");
             return DateTime.Parse(endDateTime);
         }
 
@@ -1080,7 +1081,7 @@ namespace jp.ac.vallano.pepm.engine.ui
                     if (data == null || data.Count == 0)
                     {
                         String name = t.AbsolutePath;
-                        String[] nameSplit = t.AbsolutePath.Split('\\');
+                        String[] nameSplit = t.AbsolutePath.Split('\\', '/');
                         if (nameSplit.Length > 0)
                             name = nameSplit[nameSplit.Length - 1];
                         noDataList.Add(name);

@@ -138,7 +138,7 @@ namespace jp.ac.vallano.pepm.visualization
 			{
 				MetricsData data = (MetricsData) this._metricsDataList[i];
 				string name = data.FilePath;
-				string[] str = data.FilePath.Split('\\');
+				string[] str = data.FilePath.Split('\\', '/');
 				
 				if(str.Length > 0)
 				{

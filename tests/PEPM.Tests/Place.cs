@@ -1,0 +1,93 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using FirebirdSql.Data.FirebirdClient;
+using jp.ac.vallano.pepm.engine;
+using jp.ac.vallano.pepm.entity;
+using jp.ac.vallano.pepm.entity.db;
+using jp.ac.vallano.pepm.manager;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace jp.ac.vallano.pepm.tests
+{
+	/// <summary>
+	/// The working directory of one test: its own db/ and xml/, as the program keeps them beside PEPMEngine.exe.
+	/// </summary>
+	public static class Place
+	{
+		static Place()
+		{
+			// PluginManager reads plugin/ of the working directory once, as at the program's start.
+			Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
+			PluginManager manager = PluginManager.Instance;
+		}
+
+		public static string EnterEmpty()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "pepm-test-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			Directory.SetCurrentDirectory(dir);
+			return dir;
+		}
+
+		public static string Enter()
+		{
+			string dir = EnterEmpty();
+			new DBManager().CreateDataBase();
+			SuperRootManager.Instance.InitSuperRoot();
+			return dir;
+		}
+
+		public static string Folder(string root, params string[] files)
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "pepm-src-" + Guid.NewGuid().ToString("N"), root);
+			foreach (string file in files)
+			{
+				string path = Path.Combine(dir, file);
+				Directory.CreateDirectory(Path.GetDirectoryName(path));
+				File.WriteAllText(path, new string('x', file.Length * 10));
+			}
+			return dir;
+		}
+
+		public static object Get(object owner, string name)
+		{
+			Type type = owner as Type ?? owner.GetType();
+			FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
+			return field.GetValue(owner is Type ? null : owner);
+		}
+
+		public static object Call(object owner, string name, params object[] args)
+		{
+			MethodInfo method = owner.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+			return method.Invoke(owner, args);
+		}
+
+		public static void Until(Func<bool> condition)
+		{
+			for (int i = 0; i < 300 && !condition(); i++)
+			{
+				Thread.Sleep(100);
+			}
+			Assert.True(condition());
+		}
+
+		/// <summary>Waits for the scan that a Scheduler starts and stops its 5 minute timer.</summary>
+		public static void AwaitScan(Scheduler scheduler)
+		{
+			Until(() => ScanTime() != null && !scheduler.IsRuning);
+			((System.Timers.Timer)Get(scheduler, "_timer")).Enabled = false;
+		}
+
+		public static ScanHistory ScanTime()
+		{
+			FbConnection conn = DBManager.GetFbConnection();
+			ScanHistory history = new ScanHistoryDBDAO().FindScanHistory(conn);
+			DBManager.CloseDBConnection(conn);
+			return history;
+		}
+	}
+}
