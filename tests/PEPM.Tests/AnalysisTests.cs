@@ -40,9 +40,9 @@ namespace jp.ac.vallano.pepm.tests
 			SuperRootManager.Instance.AddSubTree(_dir, true, DateTime.Now);
 			_dataManager = new DataManager();
 			_dataManager.SaveScannerParameters(((IScanner)PluginManager.Instance.GetScanners(PluginManager.TIMER_BASED_SCANNER)[0]).DefaultParameters);
-			MetricsDataTests.Add(_dataManager, Path.Combine(_dir, "a.c"), T1, "1", MetricsDataType.TYPE_INTEGER_FILE_SIZE);
-			MetricsDataTests.Add(_dataManager, Path.Combine(_dir, "a.c"), T2, "2", MetricsDataType.TYPE_INTEGER_FILE_SIZE);
-			MetricsDataTests.Add(_dataManager, Path.Combine(_dir, "b.h"), T3, "3", MetricsDataType.TYPE_INTEGER_FILE_SIZE);
+			Place.Measure(_dataManager, Path.Combine(_dir, "a.c"), T1, "1", MetricsDataType.TYPE_INTEGER_FILE_SIZE);
+			Place.Measure(_dataManager, Path.Combine(_dir, "a.c"), T2, "2", MetricsDataType.TYPE_INTEGER_FILE_SIZE);
+			Place.Measure(_dataManager, Path.Combine(_dir, "b.h"), T3, "3", MetricsDataType.TYPE_INTEGER_FILE_SIZE);
 			VisualizationParameters range = new VisualizationParameters();
 			range.Owner = "RAWDataTableVisualizer";
 			range.StartDate = start;

@@ -16,28 +16,16 @@ namespace jp.ac.vallano.pepm.tests
 		private static readonly DateTime T2 = new DateTime(2006, 5, 2, 10, 0, 0);
 		private static readonly DateTime T3 = new DateTime(2006, 5, 3, 10, 0, 0);
 
-		public static void Add(DataManager dataManager, string path, DateTime runDate, string value, MetricsDataType type)
-		{
-			MetricsData data = new MetricsData();
-			data.Creator = "FileSizeScanner";
-			data.ActualTime = runDate.AddSeconds(1);
-			data.Value = value;
-			data.FilePath = path;
-			data.RunDate = runDate;
-			data.MetricsDataType = type;
-			dataManager.Add(data);
-		}
-
 		[Fact]
 		public void ARangeHoldsTheRunsOnItsBoundsOfTheFileAndTypeAsked()
 		{
 			Place.Enter();
 			DataManager dataManager = new DataManager();
-			Add(dataManager, "/p/a.c", T1, "1", MetricsDataType.TYPE_INTEGER_FILE_SIZE);
-			Add(dataManager, "/p/a.c", T2, "2", MetricsDataType.TYPE_INTEGER_FILE_SIZE);
-			Add(dataManager, "/p/a.c", T3, "3", MetricsDataType.TYPE_INTEGER_FILE_SIZE);
-			Add(dataManager, "/p/a.c", T2, "9", MetricsDataType.TYPE_INTEGER_LOC);
-			Add(dataManager, "/p/b.c", T2, "8", MetricsDataType.TYPE_INTEGER_FILE_SIZE);
+			Place.Measure(dataManager, "/p/a.c", T1, "1", MetricsDataType.TYPE_INTEGER_FILE_SIZE);
+			Place.Measure(dataManager, "/p/a.c", T2, "2", MetricsDataType.TYPE_INTEGER_FILE_SIZE);
+			Place.Measure(dataManager, "/p/a.c", T3, "3", MetricsDataType.TYPE_INTEGER_FILE_SIZE);
+			Place.Measure(dataManager, "/p/a.c", T2, "9", MetricsDataType.TYPE_INTEGER_LOC);
+			Place.Measure(dataManager, "/p/b.c", T2, "8", MetricsDataType.TYPE_INTEGER_FILE_SIZE);
 
 			Assert.Equal(new[] { "1", "2" }, dataManager.Get(T1, T2, "/p/a.c", MetricsDataType.TYPE_INTEGER_FILE_SIZE)
 				.Cast<MetricsData>().Select(d => d.Value).OrderBy(v => v).ToArray());
@@ -51,9 +39,9 @@ namespace jp.ac.vallano.pepm.tests
 			DataManager dataManager = new DataManager();
 			foreach (DateTime run in new[] { T1, T2, T3 })
 			{
-				Add(dataManager, "/p/a.c", run, run.Day.ToString(), MetricsDataType.TYPE_INTEGER_FILE_SIZE);
+				Place.Measure(dataManager, "/p/a.c", run, run.Day.ToString(), MetricsDataType.TYPE_INTEGER_FILE_SIZE);
 			}
-			Add(dataManager, "/p/b.c", T2.AddHours(1), "0", MetricsDataType.TYPE_INTEGER_FILE_SIZE);
+			Place.Measure(dataManager, "/p/b.c", T2.AddHours(1), "0", MetricsDataType.TYPE_INTEGER_FILE_SIZE);
 			FbConnection conn = DBManager.GetFbConnection();
 
 			Assert.Equal(T2, dataManager.FindFirstMetricsDataBeforeDate(T2.AddHours(3), "/p/a.c", MetricsDataType.TYPE_INTEGER_FILE_SIZE, conn).RunDate);
@@ -72,12 +60,12 @@ namespace jp.ac.vallano.pepm.tests
 			string dir = Place.Folder("exts", "a.c", "b.h", "c.java");
 			SuperRootManager.Instance.AddSubTree(dir, true, DateTime.Now);
 			DataManager dataManager = new DataManager();
-			Add(dataManager, Path.Combine(dir, "a.c"), T1, "1", MetricsDataType.TYPE_INTEGER_FILE_SIZE);
-			Add(dataManager, Path.Combine(dir, "a.c"), T2, "2", MetricsDataType.TYPE_INTEGER_FILE_SIZE);
-			Add(dataManager, Path.Combine(dir, "b.h"), T2, "3", MetricsDataType.TYPE_INTEGER_FILE_SIZE);
-			Add(dataManager, Path.Combine(dir, "c.java"), T3, "4", MetricsDataType.TYPE_INTEGER_FILE_SIZE);
-			Add(dataManager, Path.Combine(dir, "c.java"), T2, "5", MetricsDataType.TYPE_INTEGER_LOC);
-			Add(dataManager, "/unwatched/d.cpp", T2, "6", MetricsDataType.TYPE_INTEGER_FILE_SIZE);
+			Place.Measure(dataManager, Path.Combine(dir, "a.c"), T1, "1", MetricsDataType.TYPE_INTEGER_FILE_SIZE);
+			Place.Measure(dataManager, Path.Combine(dir, "a.c"), T2, "2", MetricsDataType.TYPE_INTEGER_FILE_SIZE);
+			Place.Measure(dataManager, Path.Combine(dir, "b.h"), T2, "3", MetricsDataType.TYPE_INTEGER_FILE_SIZE);
+			Place.Measure(dataManager, Path.Combine(dir, "c.java"), T3, "4", MetricsDataType.TYPE_INTEGER_FILE_SIZE);
+			Place.Measure(dataManager, Path.Combine(dir, "c.java"), T2, "5", MetricsDataType.TYPE_INTEGER_LOC);
+			Place.Measure(dataManager, "/unwatched/d.cpp", T2, "6", MetricsDataType.TYPE_INTEGER_FILE_SIZE);
 			FbConnection conn = DBManager.GetFbConnection();
 
 			Assert.Equal(new[] { ".c", ".h" }, dataManager.GetSupportedExtensions(T1, T2, MetricsDataType.TYPE_INTEGER_FILE_SIZE, conn)

@@ -53,6 +53,18 @@ namespace jp.ac.vallano.pepm.tests
 			return dir;
 		}
 
+		public static void Measure(DataManager dataManager, string path, DateTime runDate, string value, MetricsDataType type)
+		{
+			MetricsData data = new MetricsData();
+			data.Creator = "FileSizeScanner";
+			data.ActualTime = runDate.AddSeconds(1);
+			data.Value = value;
+			data.FilePath = path;
+			data.RunDate = runDate;
+			data.MetricsDataType = type;
+			dataManager.Add(data);
+		}
+
 		public static object Get(object owner, string name)
 		{
 			Type type = owner as Type ?? owner.GetType();

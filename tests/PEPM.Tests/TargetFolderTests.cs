@@ -52,13 +52,7 @@ namespace jp.ac.vallano.pepm.tests
 			string file = Path.Combine(dir, "a.c");
 			SuperRootManager.Instance.AddSubTree(dir, true, DateTime.Now);
 			DataManager dataManager = new DataManager();
-			MetricsData metric = new MetricsData();
-			metric.Creator = "test";
-			metric.Value = "7";
-			metric.FilePath = file;
-			metric.RunDate = metric.ActualTime = DateTime.Now;
-			metric.MetricsDataType = MetricsDataType.TYPE_INTEGER_FILE_SIZE;
-			dataManager.Add(metric);
+			Place.Measure(dataManager, file, DateTime.Now, "7", MetricsDataType.TYPE_INTEGER_FILE_SIZE);
 
 			SuperRootManager.Instance.DeleteSubTree(dir);
 
