@@ -54,7 +54,6 @@ namespace jp.ac.vallano.pepm.engine.ui
 			// 
 			// _foldersCheckedListBox
 			// 
-			this._foldersCheckedListBox.CheckOnClick = true;
 			this._foldersCheckedListBox.Location = new System.Drawing.Point(8, 8);
 			this._foldersCheckedListBox.Name = "_foldersCheckedListBox";
 			this._foldersCheckedListBox.Size = new System.Drawing.Size(376, 244);
@@ -108,6 +107,7 @@ namespace jp.ac.vallano.pepm.engine.ui
 				TargetFile tf = (TargetFile)folders[i];
 				_foldersCheckedListBox.Items.Add(tf, tf.IsValid);
 			}
+			_foldersCheckedListBox.Invalidate();	//Monoは追加した項目のチェックを再描画しない
 		}
 
 		//Addボタンがクリックされた時の処理
