@@ -6,7 +6,6 @@ using jp.ac.vallano.pepm.engine;
 using jp.ac.vallano.pepm.engine.ui;
 using jp.ac.vallano.pepm.entity;
 using jp.ac.vallano.pepm.manager;
-using jp.ac.vallano.pepm.scan;
 using jp.ac.vallano.pepm.visualization;
 using Xunit;
 
@@ -39,7 +38,6 @@ namespace jp.ac.vallano.pepm.tests
 			_dir = Place.Folder("proj", "a.c", "b.h", "c.java");
 			SuperRootManager.Instance.AddSubTree(_dir, true, DateTime.Now);
 			_dataManager = new DataManager();
-			_dataManager.SaveScannerParameters(((IScanner)PluginManager.Instance.GetScanners(PluginManager.TIMER_BASED_SCANNER)[0]).DefaultParameters);
 			Place.Measure(_dataManager, Path.Combine(_dir, "a.c"), T1, "1", MetricsDataType.TYPE_INTEGER_FILE_SIZE);
 			Place.Measure(_dataManager, Path.Combine(_dir, "a.c"), T2, "2", MetricsDataType.TYPE_INTEGER_FILE_SIZE);
 			Place.Measure(_dataManager, Path.Combine(_dir, "b.h"), T3, "3", MetricsDataType.TYPE_INTEGER_FILE_SIZE);
@@ -49,8 +47,7 @@ namespace jp.ac.vallano.pepm.tests
 			range.EndDate = end;
 			_dataManager.SaveVisualizationParameters(range);
 
-			AnalysisWindow window = _window = new AnalysisWindow(_dataManager);
-			window.Show();
+			AnalysisWindow window = _window = Place.OpenAnalysisWindow(_dataManager);
 			ComboBox types = (ComboBox)Place.Get(window, "_fileTypesComboBox");
 			types.Text = "c, .h";
 			Place.Call(window, "_fileTypesComboBox_KeyDown", types, new KeyEventArgs(Keys.Return));
@@ -60,8 +57,6 @@ namespace jp.ac.vallano.pepm.tests
 			Assert.Equal(new[] { "proj", "a.c", "b.h" }, files.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray());
 			files.Items[1].Selected = files.Items[2].Selected = true;
 			Place.Call(window, "_targetFileListView_Leave", files, EventArgs.Empty);
-			((ComboBox)Place.Get(window, "_visualizersComboBox")).SelectedIndex =
-				PluginManager.Instance.GetVisualizers().Cast<IVisualizer>().ToList().FindIndex(v => v.Name == "RAWDataTableVisualizer");
 			ListView metrics = (ListView)Place.Get(window, "_metricsListView");
 			metrics.Items.Cast<ListViewItem>().Single(i => i.Text == "FileSize").Selected = true;
 			Place.Call(window, "_metricsListView_MouseUp", metrics, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));

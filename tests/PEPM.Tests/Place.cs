@@ -1,12 +1,17 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Windows.Forms;
 using FirebirdSql.Data.FirebirdClient;
 using jp.ac.vallano.pepm.engine;
+using jp.ac.vallano.pepm.engine.ui;
 using jp.ac.vallano.pepm.entity;
 using jp.ac.vallano.pepm.entity.db;
 using jp.ac.vallano.pepm.manager;
+using jp.ac.vallano.pepm.scan;
+using jp.ac.vallano.pepm.visualization;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -63,6 +68,17 @@ namespace jp.ac.vallano.pepm.tests
 			data.RunDate = runDate;
 			data.MetricsDataType = type;
 			dataManager.Add(data);
+		}
+
+		/// <summary>The analysis window with RAWDataTableVisualizer chosen, once FileSizeScanner's first run has saved its parameters.</summary>
+		public static AnalysisWindow OpenAnalysisWindow(DataManager dataManager)
+		{
+			dataManager.SaveScannerParameters(((IScanner)PluginManager.Instance.GetScanners(PluginManager.TIMER_BASED_SCANNER)[0]).DefaultParameters);
+			AnalysisWindow window = new AnalysisWindow(dataManager);
+			window.Show();
+			((ComboBox)Get(window, "_visualizersComboBox")).SelectedIndex =
+				PluginManager.Instance.GetVisualizers().Cast<IVisualizer>().ToList().FindIndex(v => v.Name == "RAWDataTableVisualizer");
+			return window;
 		}
 
 		public static object Get(object owner, string name)

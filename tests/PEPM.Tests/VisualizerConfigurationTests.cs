@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using jp.ac.vallano.pepm.engine.ui;
 using jp.ac.vallano.pepm.entity;
 using jp.ac.vallano.pepm.manager;
-using jp.ac.vallano.pepm.scan;
 using jp.ac.vallano.pepm.visualization;
 using Xunit;
 
@@ -35,11 +34,7 @@ namespace jp.ac.vallano.pepm.tests
 			parameters.SetParameter("Columns", "5");
 			dataManager.SaveVisualizationParameters(parameters);
 
-			dataManager.SaveScannerParameters(((IScanner)PluginManager.Instance.GetScanners(PluginManager.TIMER_BASED_SCANNER)[0]).DefaultParameters);
-			AnalysisWindow window = new AnalysisWindow(dataManager);
-			window.Show();
-			((ComboBox)Place.Get(window, "_visualizersComboBox")).SelectedIndex =
-				PluginManager.Instance.GetVisualizers().Cast<IVisualizer>().ToList().FindIndex(v => v.Name == visualizer.Name);
+			AnalysisWindow window = Place.OpenAnalysisWindow(dataManager);
 
 			VisualizerConfigurationForm form = Advanced(window);
 			DataTable properties = ((DataSet)Place.Get(form, "_propertyDataSet")).Tables[0];
