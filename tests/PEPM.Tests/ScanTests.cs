@@ -19,6 +19,27 @@ namespace jp.ac.vallano.pepm.tests
 			return dataManager.Get(FROM, DateTime.Now.AddDays(1), path, MetricsDataType.TYPE_INTEGER_FILE_SIZE).Cast<MetricsData>().ToArray();
 		}
 
+		/// <summary>FileSizeScanner over dir, every 5 minutes or once a day at 13:05.</summary>
+		private static ITimerBasedScanner FileSizeScannerOver(string dir, DataManager dataManager, int timedScannerType, params string[] types)
+		{
+			SuperRootManager.Instance.AddSubTree(dir, true, DateTime.Now);
+			ScannerParameters parameters = new ScannerParameters();
+			parameters.Owner = "FileSizeScanner";
+			parameters.ScanInterval = 5;
+			parameters.TargetTypes = new ArrayList(types);
+			parameters.IsValid = true;
+			parameters.TimedScannerType = timedScannerType;
+			parameters.Hour = 13;
+			parameters.Minutes = 5;
+			dataManager.SaveScannerParameters(parameters);
+			return PluginManager.Instance.GetScanners(PluginManager.TIMER_BASED_SCANNER).Cast<ITimerBasedScanner>().Single(s => s.Name == "FileSizeScanner");
+		}
+
+		private static void Run(ITimerBasedScanner scanner, DataManager dataManager, DateTime runDate)
+		{
+			scanner.Execute(TargetFileUtil.CloneTree(null, SuperRootManager.Instance.GetSuperRoot()), dataManager, runDate);
+		}
+
 		[Fact]
 		public void ScheduledScanStoresTheSizesOfNewAndChangedFilesOfTheScannersTypes()
 		{
@@ -79,6 +100,49 @@ namespace jp.ac.vallano.pepm.tests
 			Place.Until(() => Sizes(dataManager, Path.Combine(on, "a.c")).Length == 1);
 			Place.Until(() => !scheduler.IsRuning);
 			Assert.Empty(Sizes(dataManager, Path.Combine(off, "b.c")));
+		}
+
+		[Fact]
+		public void ATypeListSavedEmptyComesBackEmptyAndTheScanMeasuresNothing()
+		{
+			Place.Enter();
+			string dir = Place.Folder("proj", "a.c");
+			DataManager dataManager = new DataManager();
+			ITimerBasedScanner scanner = FileSizeScannerOver(dir, dataManager, ScannerParameters.TIMED_SCANNER_INTERVAL_TYPE);
+
+			Assert.Empty(dataManager.LoadScannerParameters("FileSizeScanner").TargetTypes);
+			Run(scanner, dataManager, DateTime.Now);
+			Assert.Empty(Sizes(dataManager, Path.Combine(dir, "a.c")));
+		}
+
+		[Fact]
+		public void AScanAFractionOfASecondBeforeTheIntervalEndsStillMeasures()
+		{
+			Place.Enter();
+			string dir = Place.Folder("proj", "a.c");
+			DataManager dataManager = new DataManager();
+			ITimerBasedScanner scanner = FileSizeScannerOver(dir, dataManager, ScannerParameters.TIMED_SCANNER_INTERVAL_TYPE, ".c");
+			DateTime run = new DateTime(2020, 1, 1, 20, 18, 21, 827);
+
+			Run(scanner, dataManager, run);
+			Run(scanner, dataManager, run.AddMinutes(5).AddTicks(-3530));
+			Assert.Equal(2, Sizes(dataManager, Path.Combine(dir, "a.c")).Length);
+		}
+
+		[Fact]
+		public void OnceADayRunsAtTheFirstScanAtOrAfterItsTimeAndNotAtTheNext()
+		{
+			Place.Enter();
+			string dir = Place.Folder("proj", "a.c");
+			DataManager dataManager = new DataManager();
+			ITimerBasedScanner scanner = FileSizeScannerOver(dir, dataManager, ScannerParameters.TIMED_SCANNER_DAILY_TYPE, ".c");
+			DateTime day = new DateTime(2020, 1, 1);
+
+			Run(scanner, dataManager, day.AddHours(13).AddMinutes(2));
+			Assert.Empty(Sizes(dataManager, Path.Combine(dir, "a.c")));
+			Run(scanner, dataManager, day.AddHours(13).AddMinutes(7));
+			Run(scanner, dataManager, day.AddHours(13).AddMinutes(12));
+			Assert.Equal(day.AddHours(13).AddMinutes(7), Sizes(dataManager, Path.Combine(dir, "a.c")).Single().RunDate);
 		}
 	}
 }

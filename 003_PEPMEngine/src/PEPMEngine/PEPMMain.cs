@@ -227,7 +227,8 @@ namespace jp.ac.vallano.pepm.engine
 		[STAThread]
 		static void Main() 
 		{
-			Application.Run(new PEPMMain());
+			new PEPMMain();
+			Application.Run();
 		}
 
 		private void PEPMMain_Resize(object sender, System.EventArgs e) {
@@ -237,8 +238,12 @@ namespace jp.ac.vallano.pepm.engine
 		}
 
 		private void _quitMenuItem_Click(object sender, System.EventArgs e) {
+			if(_analysisWindow != null && _analysisWindow.IsDisposed == false){
+				_analysisWindow.Close();
+			}
 			this._notifyIcon.Visible = false;
 			this.Dispose();			
+			Application.Exit();
 		}
 
 		//エンジンメニューのリザルト分析画面が押されたら．．．

@@ -61,10 +61,16 @@ namespace jp.ac.vallano.pepm.scan
 
             InitFileExtList();
             TimeSpan scanInterval = new TimeSpan(0, _scannerParams.ScanInterval, 0);
-            TimeSpan elapsedTime = runDate - _scannerHistory.PreviousRunTime;
+            TimeSpan elapsedTime = TimeSpan.FromSeconds(Math.Round((runDate - _scannerHistory.PreviousRunTime).TotalSeconds));
+            bool isScanTime = elapsedTime >= scanInterval;
+            if (_scannerParams.TimedScannerType == ScannerParameters.TIMED_SCANNER_DAILY_TYPE)
+            {
+                DateTime dailyRunTime = runDate.Date.AddHours(_scannerParams.Hour).AddMinutes(_scannerParams.Minutes);
+                isScanTime = runDate >= dailyRunTime && _scannerHistory.PreviousRunTime < dailyRunTime;
+            }
 
             Console.WriteLine("FileSizeScanner.elapsedTime: " + elapsedTime);
-            if (elapsedTime >= scanInterval)
+            if (isScanTime)
             {
                 Console.WriteLine("FileSizeScanner scanning files ...");
                 ScanTargetFile(targetFile);

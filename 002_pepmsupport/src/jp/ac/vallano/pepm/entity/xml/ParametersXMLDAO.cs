@@ -413,7 +413,7 @@ namespace jp.ac.vallano.pepm.entity.xml
 					XmlNodeList paramChildNodes = paramNodeList[i].ChildNodes;
 					if (paramChildNodes == null || paramChildNodes.Count == 0)
 					{
-						return null;
+						return list;
 					}
 
 					for(int j=0; j<paramChildNodes.Count; j++)
