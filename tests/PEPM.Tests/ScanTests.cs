@@ -64,10 +64,10 @@ namespace jp.ac.vallano.pepm.tests
 
 			ITimerBasedScanner scanner = PluginManager.Instance.GetScanners(PluginManager.TIMER_BASED_SCANNER).Cast<ITimerBasedScanner>().Single(s => s.Name == "FileSizeScanner");
 			File.AppendAllText(Path.Combine(dir, "a.c"), "int changed;");
-			scanner.Execute(TargetFileUtil.CloneTree(null, SuperRootManager.Instance.GetSuperRoot()), dataManager, run.AddMinutes(1));
+			Run(scanner, dataManager, run.AddMinutes(1));
 			Assert.Single(Sizes(dataManager, Path.Combine(dir, "a.c")));
 
-			scanner.Execute(TargetFileUtil.CloneTree(null, SuperRootManager.Instance.GetSuperRoot()), dataManager, run.AddMinutes(6));
+			Run(scanner, dataManager, run.AddMinutes(6));
 			MetricsData[] sizes = Sizes(dataManager, Path.Combine(dir, "a.c"));
 			Assert.Equal(2, sizes.Length);
 			Assert.Contains(sizes, s => s.Value == new FileInfo(Path.Combine(dir, "a.c")).Length.ToString() && s.RunDate == run.AddMinutes(6));
