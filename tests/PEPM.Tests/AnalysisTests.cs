@@ -91,6 +91,18 @@ namespace jp.ac.vallano.pepm.tests
 				string.Join("|", "a.c", "2", T2.ToString(), T2.AddSeconds(1).ToString(), file)
 			}, rows.Items.Cast<ListViewItem>().Select(i => string.Join("|", i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text))).OrderBy(r => r).ToArray());
 			Assert.Equal(new[] { T1, T2 }, new[] { _dataManager.LoadVisualizationParameters("RAWDataTableVisualizer").StartDate, _dataManager.LoadVisualizationParameters("RAWDataTableVisualizer").EndDate });
+
+			// another visualizer chosen and shown takes the place of the first
+			VisualizerPanel second = (VisualizerPanel)PluginManager.Instance.GetVisualizers()[0];
+			((System.Collections.ArrayList)Place.Get(window, "_visualizerList")).Add(second);
+			ComboBox visualizers = (ComboBox)Place.Get(window, "_visualizersComboBox");
+			visualizers.Items.Add("Second");
+			visualizers.SelectedIndex = 1;
+			ListView metrics = (ListView)Place.Get(window, "_metricsListView");
+			metrics.Items.Cast<ListViewItem>().Single(i => i.Text == "FileSize").Selected = true;
+			Place.Call(window, "_metricsListView_MouseUp", metrics, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
+			((Button)Place.Get(window, "_showButton")).PerformClick();
+			Assert.Same(second, ((Panel)Place.Get(window, "_visualizerAreaPanel")).Controls.OfType<VisualizerPanel>().Single());
 		}
 
 		[Fact]

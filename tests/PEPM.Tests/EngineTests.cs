@@ -1,9 +1,11 @@
+using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using FirebirdSql.Data.FirebirdClient;
 using jp.ac.vallano.pepm.engine;
 using jp.ac.vallano.pepm.engine.ui;
+using jp.ac.vallano.pepm.entity;
 using jp.ac.vallano.pepm.entity.db;
 using jp.ac.vallano.pepm.manager;
 using jp.ac.vallano.pepm.scan;
@@ -14,11 +16,37 @@ namespace jp.ac.vallano.pepm.tests
 {
 	public class EngineTests
 	{
+		// A third party's real-time scanner that has never saved its parameters.
+		private class LiveScanner : IRealTimeScanner
+		{
+			private bool _running;
+			public void Execute(IScannerDataManager dataManager) { _running = true; }
+			public bool IsRunning() { return _running; }
+			public void Suspend() { _running = false; }
+			public void ShowConfigurationDialog() {}
+			public bool HasConfigrationDialog() { return false; }
+			public string Name { get { return "LiveScanner"; } set {} }
+			public string Filename { get; set; }
+			public ICollection SupportedFileExtensions { get; set; }
+			public ScannerParameters DefaultParameters { get; set; }
+		}
+
 		[Fact]
 		public void StartCreatesTheDatabaseLoadsThePluginsAndQuitRemovesTheTrayIcon()
 		{
 			string dir = Place.EnterEmpty();
-			PEPMMain main = new PEPMMain();
+			LiveScanner live = new LiveScanner();
+			PluginManager.Instance.GetScanners(PluginManager.REAL_TIME_SCANNER).Add(live);
+			PEPMMain main;
+			try
+			{
+				main = new PEPMMain();
+			}
+			finally
+			{
+				PluginManager.Instance.GetScanners(PluginManager.REAL_TIME_SCANNER).Remove(live);
+			}
+			Assert.True(live.IsRunning());
 			Place.AwaitScan((Scheduler)Place.Get(main, "_scheduler"));
 			((FileSystemWatcher)Place.Get(typeof(PluginManager), "_watcher")).EnableRaisingEvents = false;
 

@@ -30,6 +30,9 @@ namespace jp.ac.vallano.pepm.tests
 			Assert.Equal(new[] { "1", "2" }, dataManager.Get(T1, T2, "/p/a.c", MetricsDataType.TYPE_INTEGER_FILE_SIZE)
 				.Cast<MetricsData>().Select(d => d.Value).OrderBy(v => v).ToArray());
 			Assert.Empty(dataManager.Get(T1.AddSeconds(1), T2.AddSeconds(-1), "/p/a.c", MetricsDataType.TYPE_INTEGER_FILE_SIZE));
+
+			// a path longer than the column is not stored, and the caller is told
+			Assert.ThrowsAny<FbException>(() => Place.Measure(dataManager, "/p/" + new string('a', 300), T1, "1", MetricsDataType.TYPE_INTEGER_FILE_SIZE));
 		}
 
 		[Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using jp.ac.vallano.pepm.entity;
@@ -56,11 +57,19 @@ namespace jp.ac.vallano.pepm.tests
 			parameters.Owner = "Dates";
 			parameters.StartDate = new DateTime(2006, 5, 25, 9, 30, 15, 5);
 			parameters.EndDate = new DateTime(2006, 5, 26, 18, 0, 0, 450);
-			dataManager.SaveVisualizationParameters(parameters);
-
-			VisualizationParameters loaded = dataManager.LoadVisualizationParameters("Dates");
-			Assert.Equal(parameters.StartDate, loaded.StartDate);
-			Assert.Equal(parameters.EndDate, loaded.EndDate);
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("en-US"); // its times end with AM/PM
+			try
+			{
+				dataManager.SaveVisualizationParameters(parameters);
+				VisualizationParameters loaded = dataManager.LoadVisualizationParameters("Dates");
+				Assert.Equal(parameters.StartDate, loaded.StartDate);
+				Assert.Equal(parameters.EndDate, loaded.EndDate);
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
 		}
 	}
 }

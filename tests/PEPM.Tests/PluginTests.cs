@@ -1,8 +1,13 @@
 using System;
 using System.CodeDom.Compiler;
+using System.Data;
+using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
 using jp.ac.vallano.pepm.engine;
+using jp.ac.vallano.pepm.engine.ui;
 using jp.ac.vallano.pepm.entity;
 using jp.ac.vallano.pepm.manager;
 using jp.ac.vallano.pepm.scan;
@@ -13,12 +18,14 @@ namespace jp.ac.vallano.pepm.tests
 {
 	public class PluginTests
 	{
-		// A third party's timer-based scanner: it records one LOC metric named after itself each run.
+		// A third party's timer-based scanner with an interface before it: it records one LOC metric named after itself each run
+		// and saves no parameters.
 		private const string DROPPED_SCANNER = @"
 using System;
 using System.Collections;
 using jp.ac.vallano.pepm.entity;
 using jp.ac.vallano.pepm.manager;
+public interface IDroppedOption {}
 public class DroppedScanner : jp.ac.vallano.pepm.scan.ITimerBasedScanner
 {
 	private string _filename;
@@ -58,12 +65,31 @@ public class DroppedScanner : jp.ac.vallano.pepm.scan.ITimerBasedScanner
 			PluginManager.StartObservation();
 			try
 			{
-				File.Move(built, dropped);
+				// copied slowly: the first half, then the rest
+				byte[] image = File.ReadAllBytes(built);
+				using (FileStream copy = File.Create(dropped))
+				{
+					copy.Write(image, 0, image.Length / 2);
+					copy.Flush();
+					Thread.Sleep(2000);
+					copy.Write(image, image.Length / 2, image.Length - image.Length / 2);
+				}
 				Place.Until(() => PluginManager.Instance.GetScanners(PluginManager.TIMER_BASED_SCANNER).Cast<IScanner>().Any(s => s.Filename == "DroppedScanner.dll"));
 
 				DataManager dataManager = new DataManager();
 				Place.AwaitScan(new Scheduler(dataManager));
 				Assert.Single(dataManager.Get(new DateTime(2000, 1, 1), DateTime.Now.AddDays(1), "DroppedScanner", MetricsDataType.TYPE_INTEGER_LOC));
+				Place.OpenAnalysisWindow(dataManager).Dispose();
+
+				// Scanners ... sorted by name: the first row is DroppedScanner, shown with the form's defaults, not FileSizeScanner's
+				ScannerConfigurationForm form = ScannerConfigurationTests.OpenFileSizeScanner(dataManager);
+				DataGrid grid = (DataGrid)Place.Get(form, "_scannersDataGrid");
+				((DataView)((CurrencyManager)grid.BindingContext[grid.DataSource, grid.DataMember]).List).Sort = "Scanner";
+				Rectangle cell = grid.GetCellBounds(0, 0);
+				Place.Call(form, "_scannersDataGrid_MouseUp", grid, new MouseEventArgs(MouseButtons.Left, 1, cell.X + 2, cell.Y + 2, 0));
+				Assert.Equal("DroppedScanner [Timer-Based Scanner]", ((Control)Place.Get(form, "_paramGroupBox")).Text);
+				Assert.Empty(((ListBox)Place.Get(form, "_selectedTypesListBox")).Items);
+				form.Dispose();
 			}
 			finally
 			{

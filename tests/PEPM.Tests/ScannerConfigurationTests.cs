@@ -11,7 +11,7 @@ namespace jp.ac.vallano.pepm.tests
 {
 	public class ScannerConfigurationTests
 	{
-		private static ScannerConfigurationForm OpenFileSizeScanner(DataManager dataManager)
+		internal static ScannerConfigurationForm OpenFileSizeScanner(DataManager dataManager)
 		{
 			ScannerConfigurationForm form = new ScannerConfigurationForm(dataManager, PluginManager.Instance.GetScanners(PluginManager.REAL_TIME_SCANNER));
 			form.Show();

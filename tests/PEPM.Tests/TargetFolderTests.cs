@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using FirebirdSql.Data.FirebirdClient;
 using jp.ac.vallano.pepm.engine;
@@ -60,6 +61,33 @@ namespace jp.ac.vallano.pepm.tests
 			FbConnection conn = DBManager.GetFbConnection();
 			Assert.Empty(new TargetFileDBDAO().FindTargetFiles(dir, conn));
 			DBManager.CloseDBConnection(conn);
+		}
+
+		[Fact]
+		public void ARowWithoutAParentIsInsertedAndUpdated()
+		{
+			Place.Enter();
+			TargetFile root = new TargetFile();
+			root.AbsolutePath = "/root";
+			root.IsDirectory = true;
+			root.IsValid = true;
+			root.AddedDate = DateTime.Now;
+			FbConnection conn = DBManager.GetFbConnection();
+			new TargetFileDBDAO().InsertTargetFile(root, conn);
+			root.IsValid = false;
+			new TargetFileDBDAO().UpdateTargetFile(root, root.AbsolutePath, conn);
+
+			Assert.Equal("F", new FbCommand("SELECT IS_VALID FROM TARGET_FILE WHERE ABSOLUTE_PATH = '/root'", conn).ExecuteScalar());
+			DBManager.CloseDBConnection(conn);
+		}
+
+		[Fact]
+		public void ATreeOperationThatFailsDoesNotBlockTheNextOne()
+		{
+			Place.EnterEmpty();
+			Assert.ThrowsAny<FbException>(() => SuperRootManager.Instance.UpdateTargetFolders(DateTime.Now));
+
+			Assert.True(Task.Run(() => Place.Enter()).Wait(20000));
 		}
 
 		[Fact]

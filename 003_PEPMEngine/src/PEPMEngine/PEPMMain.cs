@@ -99,7 +99,7 @@ namespace jp.ac.vallano.pepm.engine
 					IRealTimeScanner irts = (IRealTimeScanner)_realTimeScanners[i];
 					
 					ScannerParameters sp = _dataManager.LoadScannerParameters(irts.Name);
-					if( sp.IsValid ){
+					if( sp == null || sp.IsValid ){
 						if( !irts.IsRunning() ){
 							irts.Execute(_dataManager);
 						}

@@ -561,8 +561,10 @@ namespace jp.ac.vallano.pepm.engine.ui
             for(int i = 0; i < scanners.Count; i++) 
             {
                 jp.ac.vallano.pepm.scan.IScanner scanner = (jp.ac.vallano.pepm.scan.IScanner) scanners[i];
-                IEnumerable targetTypes = _dataManager.LoadScannerParameters(scanner.Name).TargetTypes;
-                foreach(object targetType in targetTypes) 
+                ScannerParameters parameters = _dataManager.LoadScannerParameters(scanner.Name);
+                if(parameters == null)
+                    continue;
+                foreach(object targetType in parameters.TargetTypes) 
                 {
                     if(!_fileTypesList.Contains(targetType)) 
                         _fileTypesList.Add(targetType);
@@ -956,6 +958,7 @@ namespace jp.ac.vallano.pepm.engine.ui
                 && _currentMetricDataTypes.Count > 0)
             {
                 _currentVisualizer.Show(_dataManager, _currentTargetFiles, _currentMetricDataTypes);
+                _visualizerAreaPanel.Controls.Clear();
                 _visualizerAreaPanel.Controls.Add((VisualizerPanel)_currentVisualizer);
             }
         }

@@ -91,6 +91,7 @@ namespace jp.ac.vallano.pepm.manager
 
 			_watcher.Filter = "*.dll";
 			_watcher.Created += new FileSystemEventHandler(PluginFolderUpdated);
+			_watcher.Changed += new FileSystemEventHandler(PluginFolderUpdated);
 			_watcher.EnableRaisingEvents = true;				
 		}
 
@@ -116,6 +117,9 @@ namespace jp.ac.vallano.pepm.manager
 		
 				foreach(Type type in types)
 				{
+					if(type.IsAbstract || type.GetConstructor(Type.EmptyTypes) == null)
+						continue;
+
 					object pluginObject = Activator.CreateInstance(type);
 
 					if(pluginObject is ITimerBasedScanner)
@@ -174,6 +178,10 @@ namespace jp.ac.vallano.pepm.manager
 
 			FileInfo fi = new FileInfo(e.FullPath);
 			string filename = fi.Name.Replace(fi.Extension, "");
+			// a file still being copied fails to load; a later Changed event loads it once
+			foreach(Assembly loaded in AppDomain.CurrentDomain.GetAssemblies())
+				if(loaded.GetName().Name == filename)
+					return;
 			LoadDll(filename, true);
 		}	
 	}

@@ -595,7 +595,14 @@ namespace jp.ac.vallano.pepm.engine.ui
             // load the scanner parameters from file
 			ScannerParameters parameters = manager.LoadScannerParameters(scannerName);
             if (parameters == null)
-                return;
+            {
+                // never saved: the form's defaults, enabled as the scheduler runs it
+                parameters = new ScannerParameters();
+                parameters.IsValid = true;
+                parameters.TimedScannerType = ScannerParameters.TIMED_SCANNER_INTERVAL_TYPE;
+                parameters.ScanInterval = DEFAULT_INTERVAL;
+                parameters.TargetTypes = new System.Collections.ArrayList();
+            }
 
             // update the checkbox
 			if(parameters.IsValid)
@@ -610,11 +617,11 @@ namespace jp.ac.vallano.pepm.engine.ui
             // update the radio button
 			if(parameters.TimedScannerType == 1)
 			{
-				_intervalRadioButton.Select();
+				_intervalRadioButton.Checked = true;
 			}
 			else
 			{
-				_dailyRadioButton.Select();
+				_dailyRadioButton.Checked = true;
 			}
 
 			_intervalComboBox.Text = parameters.ScanInterval.ToString();
@@ -839,7 +846,7 @@ namespace jp.ac.vallano.pepm.engine.ui
 			int row = hit.Row;
 			if(row >= 0) 
 			{
-				string name = this._scannersDataSet.Tables[TABLE].Rows[row][SCANNER].ToString();
+				string name = grid[row, 0].ToString();
 				for(int i=0; i<this._scannerList.Count; i++) 
 				{
 					IScanner scanner = (IScanner)_scannerList[i];

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using FirebirdSql.Data.FirebirdClient;
 
@@ -113,6 +114,7 @@ namespace jp.ac.vallano.pepm.entity.db
 		/// This makes the closing operation faster
 		/// </summary>
 		/// <param name="conn">connection to close</param>
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		public static void CloseDBConnection(FbConnection conn)
 		{
 			Wait();

@@ -118,6 +118,7 @@ namespace jp.ac.vallano.pepm.entity.db
 			} catch (Exception e) {
 				System.Console.WriteLine("MetricsDataDBDAO.InsertMetricsData: " + e.Message);
 				System.Console.WriteLine(e.StackTrace);
+				throw;
 			}
 		}
 

@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 using FirebirdSql.Data.FirebirdClient;
 using jp.ac.vallano.pepm.entity;
 using jp.ac.vallano.pepm.entity.db;
@@ -55,15 +56,22 @@ namespace jp.ac.vallano.pepm.engine
         /// SuperRootを初期化
         /// DBからファイルをロードする
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void InitSuperRoot()
         {
             this.Wait();
             this._superRootLock = true;
-            _superRoot.Children = null;  // 一度リセット
-            FbConnection conn = DBManager.GetFbConnection();
-            TargetFileUtil.BuildTreeFromDB(_superRoot, conn);
-            DBManager.CloseDBConnection(conn);
-            this._superRootLock = false;
+            try
+            {
+                _superRoot.Children = null;  // 一度リセット
+                FbConnection conn = DBManager.GetFbConnection();
+                TargetFileUtil.BuildTreeFromDB(_superRoot, conn);
+                DBManager.CloseDBConnection(conn);
+            }
+            finally
+            {
+                this._superRootLock = false;
+            }
         }
 
         /// <summary>
@@ -71,36 +79,51 @@ namespace jp.ac.vallano.pepm.engine
         /// </summary>
         /// <param name="path">サブツリーの絶対パス</param>
         /// <param name="valid">スーパールートに直接追加されるか</param>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void AddSubTree(string path, bool valid, DateTime addedDate)
         {
             this.Wait();
             this._superRootLock = true;
-            TargetFile subRoot = TargetFileUtil.BuildTree(path, _superRoot, valid, addedDate);
+            try
+            {
+                TargetFile subRoot = TargetFileUtil.BuildTree(path, _superRoot, valid, addedDate);
 
-            FbConnection conn = DBManager.GetFbConnection();
-            TargetFileUtil.AddTargetFileToDB(subRoot, conn);
-            DBManager.CloseDBConnection(conn);
-            this._superRootLock = false;
+                FbConnection conn = DBManager.GetFbConnection();
+                TargetFileUtil.AddTargetFileToDB(subRoot, conn);
+                DBManager.CloseDBConnection(conn);
+            }
+            finally
+            {
+                this._superRootLock = false;
+            }
         }
 
         /// <summary>
         /// スーパールート直下の指定時間から更新のあったサブツリーを更新する
         /// </summary>
         /// <param name="previousTime">指定時間</param>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void UpdateTargetFolders(DateTime previousTime)
         {
             this.Wait();
             this._superRootLock = true;
-            FbConnection conn = DBManager.GetFbConnection();
-            TargetFileUtil.UpdateTree(_superRoot, previousTime, conn);
-            DBManager.CloseDBConnection(conn);
-            this._superRootLock = false;
+            try
+            {
+                FbConnection conn = DBManager.GetFbConnection();
+                TargetFileUtil.UpdateTree(_superRoot, previousTime, conn);
+                DBManager.CloseDBConnection(conn);
+            }
+            finally
+            {
+                this._superRootLock = false;
+            }
         }
 
         /// <summary>
         /// サブツリーの削除
         /// </summary>
         /// <param name="path">削除するサブツリーの絶対パス</param>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void DeleteSubTree(string path)
         {
             this.Wait();
@@ -122,14 +145,20 @@ namespace jp.ac.vallano.pepm.engine
             }
 
             // 一致するサブツリーが見つからなければ何もしない
-            if (tf != null)
+            try
             {
-                FbConnection conn = DBManager.GetFbConnection();
-                TargetFileUtil.DeleteTargetFileFromDB(tf, conn);
-                DBManager.CloseDBConnection(conn);
-                _superRoot.Children.Remove(tf);
+                if (tf != null)
+                {
+                    FbConnection conn = DBManager.GetFbConnection();
+                    TargetFileUtil.DeleteTargetFileFromDB(tf, conn);
+                    DBManager.CloseDBConnection(conn);
+                    _superRoot.Children.Remove(tf);
+                }
             }
-            this._superRootLock = false;
+            finally
+            {
+                this._superRootLock = false;
+            }
         }
 
         /// <summary>

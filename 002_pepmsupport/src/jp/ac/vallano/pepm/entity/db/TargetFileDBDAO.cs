@@ -130,6 +130,10 @@ namespace jp.ac.vallano.pepm.entity.db
 			    {
 				    command.Parameters.Add(PARAM_PARENT_PATH, FbDbType.VarChar).Value = targetFile.Parent.AbsolutePath;
 			    }
+			    else
+			    {
+				    command.Parameters.Add(PARAM_PARENT_PATH, FbDbType.VarChar).Value = DBNull.Value;
+			    }
 
 			    if (targetFile.IsValid)
 			    {
@@ -182,6 +186,10 @@ namespace jp.ac.vallano.pepm.entity.db
                 if (targetFile.Parent != null)
                 {
                     cmd.Parameters.Add(PARAM_PARENT_PATH, FbDbType.VarChar).Value = targetFile.Parent.AbsolutePath;
+                }
+                else
+                {
+                    cmd.Parameters.Add(PARAM_PARENT_PATH, FbDbType.VarChar).Value = DBNull.Value;
                 }
 
                 if (targetFile.IsValid)

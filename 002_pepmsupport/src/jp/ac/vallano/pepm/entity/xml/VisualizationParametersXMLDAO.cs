@@ -21,8 +21,8 @@ namespace jp.ac.vallano.pepm.entity.xml
 			
 			RemoveAllParamters();
 
-			AddParameter("StartDate", parameters.StartDate.ToString() + "." + parameters.StartDate.ToString("fffffff"), DATE_TYPE);
-			AddParameter("EndDate", parameters.EndDate.ToString() + "." + parameters.EndDate.ToString("fffffff"), DATE_TYPE);
+			AddParameter("StartDate", parameters.StartDate.ToString("s") + "." + parameters.StartDate.ToString("fffffff"), DATE_TYPE);
+			AddParameter("EndDate", parameters.EndDate.ToString("s") + "." + parameters.EndDate.ToString("fffffff"), DATE_TYPE);
 
 			foreach (object p in parameters.GetParameterKeys())
 			{
