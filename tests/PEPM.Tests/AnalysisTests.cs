@@ -57,10 +57,15 @@ namespace jp.ac.vallano.pepm.tests
 			Assert.Equal(new[] { "proj", "a.c", "b.h" }, files.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray());
 			files.Items[1].Selected = files.Items[2].Selected = true;
 			Place.Call(window, "_targetFileListView_Leave", files, EventArgs.Empty);
+			ChooseFileSize(window);
+			return window;
+		}
+
+		private static void ChooseFileSize(AnalysisWindow window)
+		{
 			ListView metrics = (ListView)Place.Get(window, "_metricsListView");
 			metrics.Items.Cast<ListViewItem>().Single(i => i.Text == "FileSize").Selected = true;
 			Place.Call(window, "_metricsListView_MouseUp", metrics, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
-			return window;
 		}
 
 		private static string Text(AnalysisWindow window, string control)
@@ -98,9 +103,7 @@ namespace jp.ac.vallano.pepm.tests
 			ComboBox visualizers = (ComboBox)Place.Get(window, "_visualizersComboBox");
 			visualizers.Items.Add("Second");
 			visualizers.SelectedIndex = 1;
-			ListView metrics = (ListView)Place.Get(window, "_metricsListView");
-			metrics.Items.Cast<ListViewItem>().Single(i => i.Text == "FileSize").Selected = true;
-			Place.Call(window, "_metricsListView_MouseUp", metrics, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
+			ChooseFileSize(window);
 			((Button)Place.Get(window, "_showButton")).PerformClick();
 			Assert.Same(second, ((Panel)Place.Get(window, "_visualizerAreaPanel")).Controls.OfType<VisualizerPanel>().Single());
 		}
