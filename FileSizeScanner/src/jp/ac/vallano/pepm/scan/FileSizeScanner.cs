@@ -153,7 +153,7 @@ namespace jp.ac.vallano.pepm.scan
             _defaultParameters.ScanInterval = DEFAULT_SCAN_TIME;
             _defaultParameters.TargetTypes = this._supportedFileExtensions;
             _defaultParameters.IsValid = true;
-            _defaultParameters.TimedScannerType = 1;
+            _defaultParameters.TimedScannerType = ScannerParameters.TIMED_SCANNER_INTERVAL_TYPE;
             _defaultParameters.Hour = 0;
             _defaultParameters.Minutes = 0;
         }

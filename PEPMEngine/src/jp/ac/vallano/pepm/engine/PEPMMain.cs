@@ -93,7 +93,7 @@ namespace jp.ac.vallano.pepm.engine
 
 		//起動時にリアルタイムスキャナを実行
 		private void ExecuteRealTimeScanners(){
-			_realTimeScanners = PluginManager.Instance.GetScanners(0);
+			_realTimeScanners = PluginManager.Instance.GetScanners(PluginManager.REAL_TIME_SCANNER);
 			if( _realTimeScanners != null ){
 				for( int i = 0; i < _realTimeScanners.Count ; i++ ){
 					IRealTimeScanner irts = (IRealTimeScanner)_realTimeScanners[i];
@@ -347,7 +347,7 @@ namespace jp.ac.vallano.pepm.engine
 			_scannerDataManager = scannerDataManager;
 
 			//Scannerを取得する．
-			_scanners = PluginManager.Instance.GetScanners(1);
+			_scanners = PluginManager.Instance.GetScanners(PluginManager.TIMER_BASED_SCANNER);
 
 			//前回のスキャン時刻を取得する．
 			FbConnection fbConnection = DBManager.GetFbConnection();

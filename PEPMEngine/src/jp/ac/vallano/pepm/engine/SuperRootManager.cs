@@ -37,7 +37,7 @@ namespace jp.ac.vallano.pepm.engine
         static SuperRootManager()
         {
             _superRoot = new TargetFile();
-            _superRoot.AbsolutePath = "SUPER_ROOT";
+            _superRoot.AbsolutePath = TargetFile.SUPER_ROOT;
             _superRoot.IsDirectory = true;
             _superRoot.Parent = null;
         }

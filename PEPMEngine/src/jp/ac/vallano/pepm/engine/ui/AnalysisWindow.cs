@@ -108,7 +108,7 @@ namespace jp.ac.vallano.pepm.engine.ui
 
 
             UpdateControlStates();
-            this.Text = "EASE: CORE 1.0.0.1";
+            this.Text = PEPMMain.APPLICATION_NAME + " " + PEPMMain.VERSION;
 		}
 
 		/// <summary>
@@ -557,7 +557,7 @@ namespace jp.ac.vallano.pepm.engine.ui
         private void BuildFileTypesList() 
         {
             _fileTypesList = new ArrayList();
-            ArrayList scanners = PluginManager.Instance.GetScanners(1);
+            ArrayList scanners = PluginManager.Instance.GetScanners(PluginManager.TIMER_BASED_SCANNER);
             for(int i = 0; i < scanners.Count; i++) 
             {
                 jp.ac.vallano.pepm.scan.IScanner scanner = (jp.ac.vallano.pepm.scan.IScanner) scanners[i];
@@ -633,7 +633,7 @@ namespace jp.ac.vallano.pepm.engine.ui
                 node.SelectedImageIndex = imageIndex;
                 foreach(TargetFile t in targetFile.Children)
                 {
-                    if(targetFile.AbsolutePath.Equals("SUPER_ROOT"))
+                    if(targetFile.AbsolutePath.Equals(TargetFile.SUPER_ROOT))
                         AddNodeToTree(node, t, fileTypes, false, true, showDeleted);
                     else
                         AddNodeToTree(node, t, fileTypes, false, false, showDeleted);
@@ -745,7 +745,7 @@ namespace jp.ac.vallano.pepm.engine.ui
             if (targetFile.IsDirectory)
             {
                 // Hide files that do not exist if necessary
-                if(!showDeleted && !targetFile.AbsolutePath.Equals("SUPER_ROOT")
+                if(!showDeleted && !targetFile.AbsolutePath.Equals(TargetFile.SUPER_ROOT)
                     && !new DirectoryInfo(targetFile.AbsolutePath).Exists)
                     return;
                 size = "-";
@@ -782,7 +782,7 @@ namespace jp.ac.vallano.pepm.engine.ui
             {
                 if(targetFile.GetAllChildrenAsList(_currentFileTypes).Count > 0)
                 {
-                    if(!targetFile.AbsolutePath.Equals("SUPER_ROOT"))  
+                    if(!targetFile.AbsolutePath.Equals(TargetFile.SUPER_ROOT))  
                     {
                         ListViewItem item = new ListViewItem(new String[] {name, size, type, date});
                         item.Tag = targetFile;

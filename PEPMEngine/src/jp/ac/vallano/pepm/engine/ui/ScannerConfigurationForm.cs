@@ -615,7 +615,7 @@ namespace jp.ac.vallano.pepm.engine.ui
 			}
 
             // update the radio button
-			if(parameters.TimedScannerType == 1)
+			if(parameters.TimedScannerType == ScannerParameters.TIMED_SCANNER_INTERVAL_TYPE)
 			{
 				_intervalRadioButton.Checked = true;
 			}
@@ -683,11 +683,11 @@ namespace jp.ac.vallano.pepm.engine.ui
 			// timed scanner type
 			if(_intervalRadioButton.Checked)
 			{
-				param.TimedScannerType = 1;
+				param.TimedScannerType = ScannerParameters.TIMED_SCANNER_INTERVAL_TYPE;
 			}
 			else
 			{
-				param.TimedScannerType = 2;
+				param.TimedScannerType = ScannerParameters.TIMED_SCANNER_DAILY_TYPE;
 			}
 
 			// scan interval
@@ -696,7 +696,7 @@ namespace jp.ac.vallano.pepm.engine.ui
 			{
 				int interval = int.Parse(_intervalComboBox.Text);
 				int interval1 = interval / MINUTE_DIVISOR;
-				double interval2 = (interval % MINUTE_DIVISOR) / 5.0;
+				double interval2 = (interval % MINUTE_DIVISOR) / (double)MINUTE_DIVISOR;
 				param.ScanInterval = interval1 * MINUTE_DIVISOR + ((int)(Math.Round(interval2)) * MINUTE_DIVISOR);
 			}
 			catch(Exception e)
@@ -717,7 +717,7 @@ namespace jp.ac.vallano.pepm.engine.ui
 				hour = int.Parse(parsedTime[0]);
 				minutes = 0;
 				minutes1 = int.Parse(parsedTime[1]) / MINUTE_DIVISOR;
-				minutes2 = (int.Parse(parsedTime[1]) % MINUTE_DIVISOR) / 5.0;
+				minutes2 = (int.Parse(parsedTime[1]) % MINUTE_DIVISOR) / (double)MINUTE_DIVISOR;
 
 				minutes = minutes1 * MINUTE_DIVISOR + ((int)(Math.Round(minutes2)) * MINUTE_DIVISOR);
 				if(minutes>=60)

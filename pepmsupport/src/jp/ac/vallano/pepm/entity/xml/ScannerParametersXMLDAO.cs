@@ -22,12 +22,12 @@ namespace jp.ac.vallano.pepm.entity.xml
 			
 			RemoveAllParamters();
 
-			AddParameter("TimedScannerType", parameters.TimedScannerType.ToString(), INT_TYPE);
-			AddParameter("ScanInterval", parameters.ScanInterval.ToString(), INT_TYPE);
-			AddParameter("Hour", parameters.Hour.ToString(), INT_TYPE);
-			AddParameter("Minutes", parameters.Minutes.ToString(), INT_TYPE);
-			AddParameter("TargetTypes", parameters.TargetTypes, COLLECTION_TYPE);
-			AddParameter("Valid", parameters.IsValid.ToString(), BOOL_TYPE);
+			AddParameter(ScannerParameters.TIMED_SCANNER_TYPE, parameters.TimedScannerType.ToString(), INT_TYPE);
+			AddParameter(ScannerParameters.SCAN_INTERVAL, parameters.ScanInterval.ToString(), INT_TYPE);
+			AddParameter(ScannerParameters.HOUR, parameters.Hour.ToString(), INT_TYPE);
+			AddParameter(ScannerParameters.MINUTES, parameters.Minutes.ToString(), INT_TYPE);
+			AddParameter(ScannerParameters.TARGET_TYPES, parameters.TargetTypes, COLLECTION_TYPE);
+			AddParameter(ScannerParameters.VALID, parameters.IsValid.ToString(), BOOL_TYPE);
 
 			foreach (object p in parameters.GetParameterKeys())
 			{
@@ -48,7 +48,7 @@ namespace jp.ac.vallano.pepm.entity.xml
 			OpenXMLFile(name);
 
 			sp.Owner = name;
-			string val = GetParameter("Valid");
+			string val = GetParameter(ScannerParameters.VALID);
 			if (val != null)
 			{
 				if (val.ToUpper().Equals(TRUE))
@@ -67,7 +67,7 @@ namespace jp.ac.vallano.pepm.entity.xml
 
 			try
 			{
-				sp.TimedScannerType  = int.Parse(GetParameter("TimedScannerType"));
+				sp.TimedScannerType  = int.Parse(GetParameter(ScannerParameters.TIMED_SCANNER_TYPE));
 			}
 			catch (Exception e)
 			{
@@ -77,7 +77,7 @@ namespace jp.ac.vallano.pepm.entity.xml
 
 			try
 			{
-				sp.Hour  = int.Parse(GetParameter("Hour"));
+				sp.Hour  = int.Parse(GetParameter(ScannerParameters.HOUR));
 			}
 			catch (Exception e)
 			{
@@ -87,7 +87,7 @@ namespace jp.ac.vallano.pepm.entity.xml
 
 			try
 			{
-				sp.Minutes  = int.Parse(GetParameter("Minutes"));
+				sp.Minutes  = int.Parse(GetParameter(ScannerParameters.MINUTES));
 			}
 			catch (Exception e)
 			{
@@ -97,7 +97,7 @@ namespace jp.ac.vallano.pepm.entity.xml
 
 			try
 			{
-				sp.ScanInterval  = int.Parse(GetParameter("ScanInterval"));
+				sp.ScanInterval  = int.Parse(GetParameter(ScannerParameters.SCAN_INTERVAL));
 			}
 			catch (Exception e)
 			{
@@ -105,7 +105,7 @@ namespace jp.ac.vallano.pepm.entity.xml
 				Console.WriteLine("ScannerParametersXMLDAO.Load: " + e.Message);
 			}
 
-			sp.TargetTypes = GetCollectionParam("TargetTypes");
+			sp.TargetTypes = GetCollectionParam(ScannerParameters.TARGET_TYPES);
 
 			ArrayList list = GetCustomParams();
 			if (list != null)

@@ -21,8 +21,8 @@ namespace jp.ac.vallano.pepm.entity.xml
 			
 			RemoveAllParamters();
 
-			AddParameter("StartDate", parameters.StartDate.ToString("s") + "." + parameters.StartDate.ToString("fffffff"), DATE_TYPE);
-			AddParameter("EndDate", parameters.EndDate.ToString("s") + "." + parameters.EndDate.ToString("fffffff"), DATE_TYPE);
+			AddParameter(VisualizationParameters.START_DATE_NAME, parameters.StartDate.ToString("s") + "." + parameters.StartDate.ToString("fffffff"), DATE_TYPE);
+			AddParameter(VisualizationParameters.END_DATE_NAME, parameters.EndDate.ToString("s") + "." + parameters.EndDate.ToString("fffffff"), DATE_TYPE);
 
 			foreach (object p in parameters.GetParameterKeys())
 			{
@@ -39,7 +39,7 @@ namespace jp.ac.vallano.pepm.entity.xml
 
 			vp.Owner = name;
 
-			string val = GetParameter("StartDate");
+			string val = GetParameter(VisualizationParameters.START_DATE_NAME);
 			if (val != null)
 			{
 				vp.StartDate = DateTime.Parse(val);
@@ -49,7 +49,7 @@ namespace jp.ac.vallano.pepm.entity.xml
 				vp.StartDate = DateTime.Now;
 			}
 
-			val = GetParameter("EndDate");
+			val = GetParameter(VisualizationParameters.END_DATE_NAME);
 			if (val != null)
 			{
 				vp.EndDate = DateTime.Parse(val);
