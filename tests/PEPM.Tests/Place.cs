@@ -106,7 +106,7 @@ namespace jp.ac.vallano.pepm.tests
 		/// <summary>Waits for the scan that a Scheduler starts and stops its 5 minute timer.</summary>
 		public static void AwaitScan(Scheduler scheduler)
 		{
-			Until(() => ScanTime() != null && !scheduler.IsRuning);
+			Until(() => ScanTime() != null && !scheduler.IsRunning);
 			((System.Timers.Timer)Get(scheduler, "_timer")).Enabled = false;
 		}
 

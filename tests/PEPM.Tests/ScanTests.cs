@@ -98,7 +98,7 @@ namespace jp.ac.vallano.pepm.tests
 			dataManager.SaveScannerParameters(parameters);
 			scheduler.Scan();
 			Place.Until(() => Sizes(dataManager, Path.Combine(on, "a.c")).Length == 1);
-			Place.Until(() => !scheduler.IsRuning);
+			Place.Until(() => !scheduler.IsRunning);
 			Assert.Empty(Sizes(dataManager, Path.Combine(off, "b.c")));
 		}
 

@@ -174,7 +174,7 @@ namespace jp.ac.vallano.pepm.scan
 
         private void ScanTargetFile(TargetFile targetFile)
         {
-            long count = 0;
+            long size = 0;
             FileInfo fileInfo = new FileInfo(targetFile.AbsolutePath);
             if (!targetFile.IsDirectory && targetFile.IsValid && fileInfo.Exists
                 && (fileInfo.LastWriteTime > _scannerHistory.PreviousRunTime
@@ -185,19 +185,19 @@ namespace jp.ac.vallano.pepm.scan
                 {
                     if (_fileExtList.Contains(targetFile.Extension))
                     {
-                        count = new FileInfo(targetFile.AbsolutePath).Length;
+                        size = new FileInfo(targetFile.AbsolutePath).Length;
 
                         // then save to metricsdata
                         MetricsData metricsData = new MetricsData();
                         metricsData.Creator = Name;
                         metricsData.ActualTime = DateTime.Now;
-                        metricsData.Value = count.ToString();
+                        metricsData.Value = size.ToString();
                         metricsData.FilePath = targetFile.AbsolutePath;
                         metricsData.RunDate = _runDate;
                         metricsData.MetricsDataType = MetricsDataType.TYPE_INTEGER_FILE_SIZE;
 
                         _dataManager.Add(metricsData);
-                        Console.WriteLine("FileSizeScanner." + targetFile.AbsolutePath + ": " + count + " isValid: " + targetFile.IsValid);
+                        Console.WriteLine("FileSizeScanner." + targetFile.AbsolutePath + ": " + size + " isValid: " + targetFile.IsValid);
                     }
                 }
                 catch (Exception e)

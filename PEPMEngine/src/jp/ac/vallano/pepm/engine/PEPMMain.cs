@@ -314,7 +314,7 @@ namespace jp.ac.vallano.pepm.engine
 
 		//アイコンを点滅
 		private void _scanTimer_Tick(object sender, System.EventArgs e) {
-			if( this._scheduler.IsRuning){
+			if( this._scheduler.IsRunning){
 				if(_notifyIcon.Icon.Equals(icon1)){
 					_notifyIcon.Icon = icon2;
 				}else{
@@ -437,7 +437,7 @@ namespace jp.ac.vallano.pepm.engine
 			SuperRootManager.Instance.UpdateTargetFolders(_previousScanTime);
 		}	
 
-		public bool IsRuning{
+		public bool IsRunning{
 			get{return this._isRunning;}
 		}	
 	}

@@ -138,11 +138,11 @@ namespace jp.ac.vallano.pepm.visualization
 			{
 				MetricsData data = (MetricsData) this._metricsDataList[i];
 				string name = data.FilePath;
-				string[] str = data.FilePath.Split('\\', '/');
+				string[] nameSplit = data.FilePath.Split('\\', '/');
 				
-				if(str.Length > 0)
+				if(nameSplit.Length > 0)
 				{
-					name = str[str.Length - 1];
+					name = nameSplit[nameSplit.Length - 1];
 				}
 
 				ListViewItem item = new ListViewItem(new string[] {name, data.Value, data.RunDate.ToString(), data.ActualTime.ToString(), data.FilePath});

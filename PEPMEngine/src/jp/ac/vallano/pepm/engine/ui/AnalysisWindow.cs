@@ -95,7 +95,7 @@ namespace jp.ac.vallano.pepm.engine.ui
 
 
             // visualizer type selection panel
-            BuildVisuzlizerList();
+            BuildVisualizerList();
             
             
             // metrics selection panel
@@ -837,7 +837,7 @@ namespace jp.ac.vallano.pepm.engine.ui
 
         #region Methods for Selecting Visualizer Type
 
-        private void BuildVisuzlizerList()
+        private void BuildVisualizerList()
         {
             _visualizerList = PluginManager.Instance.GetVisualizers();
             for (int i = 0; i < _visualizerList.Count; i++)
@@ -990,10 +990,10 @@ namespace jp.ac.vallano.pepm.engine.ui
             _visualizerParamDataSet.Tables.Add(vpTable);
 
             _visualizerParamDataGrid.SetDataBinding(_visualizerParamDataSet, PARAM_TABLE);
-            DataGridTableStyle intradataTableStyle = new DataGridTableStyle();
-            intradataTableStyle.MappingName = PARAM_TABLE;
-            intradataTableStyle.RowHeadersVisible = false;
-            _visualizerParamDataGrid.TableStyles.Add(intradataTableStyle);
+            DataGridTableStyle tableStyle = new DataGridTableStyle();
+            tableStyle.MappingName = PARAM_TABLE;
+            tableStyle.RowHeadersVisible = false;
+            _visualizerParamDataGrid.TableStyles.Add(tableStyle);
             _visualizerParamDataGrid.TableStyles[PARAM_TABLE].GridColumnStyles[0].Width = 208;
             _visualizerParamDataGrid.TableStyles[PARAM_TABLE].GridColumnStyles[1].Width = 208;
         }

@@ -89,7 +89,7 @@ namespace jp.ac.vallano.pepm.engine.ui
 			BuildScannerTable();
 			_selectedFileList = new System.Collections.ArrayList();
 			this._paramGroupBox.Text = NO_SCANNER;
-			UdateParamControls(false);
+			UpdateParamControls(false);
 		}
 
 		/// <summary>
@@ -695,9 +695,9 @@ namespace jp.ac.vallano.pepm.engine.ui
 			try
 			{
 				int interval = int.Parse(_intervalComboBox.Text);
-				int interval1 = interval / MINUTE_DIVISOR;
-				double interval2 = (interval % MINUTE_DIVISOR) / (double)MINUTE_DIVISOR;
-				param.ScanInterval = interval1 * MINUTE_DIVISOR + ((int)(Math.Round(interval2)) * MINUTE_DIVISOR);
+				int intervalSteps = interval / MINUTE_DIVISOR;
+				double intervalRest = (interval % MINUTE_DIVISOR) / (double)MINUTE_DIVISOR;
+				param.ScanInterval = intervalSteps * MINUTE_DIVISOR + ((int)(Math.Round(intervalRest)) * MINUTE_DIVISOR);
 			}
 			catch(Exception e)
 			{
@@ -711,15 +711,15 @@ namespace jp.ac.vallano.pepm.engine.ui
 			{
 				string time = _timeComboBox.Text;
 				string[] parsedTime = time.Split(':');
-				int hour, minutes, minutes1;
-				double minutes2;
+				int hour, minutes, minuteSteps;
+				double minuteRest;
 
 				hour = int.Parse(parsedTime[0]);
 				minutes = 0;
-				minutes1 = int.Parse(parsedTime[1]) / MINUTE_DIVISOR;
-				minutes2 = (int.Parse(parsedTime[1]) % MINUTE_DIVISOR) / (double)MINUTE_DIVISOR;
+				minuteSteps = int.Parse(parsedTime[1]) / MINUTE_DIVISOR;
+				minuteRest = (int.Parse(parsedTime[1]) % MINUTE_DIVISOR) / (double)MINUTE_DIVISOR;
 
-				minutes = minutes1 * MINUTE_DIVISOR + ((int)(Math.Round(minutes2)) * MINUTE_DIVISOR);
+				minutes = minuteSteps * MINUTE_DIVISOR + ((int)(Math.Round(minuteRest)) * MINUTE_DIVISOR);
 				if(minutes>=60)
 				{
 					minutes = 0;
@@ -870,11 +870,11 @@ namespace jp.ac.vallano.pepm.engine.ui
 				this._advancedButton.Enabled = _currentScanner.HasConfigrationDialog();
 				BuildSupportedFileList(_currentScanner.SupportedFileExtensions);
 				InitiateParamterFormData(_currentScanner.Name);
-				UdateParamControls(true);
+				UpdateParamControls(true);
 			}
 		}
 
-		private void UdateParamControls(bool enabled) 
+		private void UpdateParamControls(bool enabled) 
 		{
 			_intervalRadioButton.Enabled = enabled;
 			_intervalComboBox.Enabled = enabled;

@@ -36,31 +36,31 @@ namespace jp.ac.vallano.pepm.entity.db
 
 		public bool IsTableExist(FbConnection conn)
 		{
-			bool b = false;
+			bool exists = false;
 
 			try
 			{
-                string str1 = "SELECT COUNT(RDB$RELATION_NAME)" +
+                string sql = "SELECT COUNT(RDB$RELATION_NAME)" +
                    "FROM RDB$RELATIONS " +
                    "WHERE (RDB$RELATION_NAME = 'TARGET_FILE')" +
                    "AND RDB$VIEW_SOURCE IS NULL";
-				FbCommand cmd = new FbCommand(str1, conn);
+				FbCommand cmd = new FbCommand(sql, conn);
 				int count = Convert.ToInt32(cmd.ExecuteScalar());
 						
 				if (count > 0) 
 				{
-					b = true;
+					exists = true;
 				}
 			}
 			catch (Exception e)
 			{
-				b = false;
+				exists = false;
 
 				Console.WriteLine("TargetFileDBDAO.isTableExists: " + e.Message);
 				Console.WriteLine(e.StackTrace);
 			}
 
-			return b;
+			return exists;
 		}
 
 

@@ -127,12 +127,12 @@ namespace jp.ac.vallano.pepm.entity.xml
 		}
 
 		//Check whether the parameter key and value are stored in XML
-		protected bool ParamterExists(string name, string vAlue)
+		protected bool ParamterExists(string name, string value)
 		{
-			bool b = false;
+			bool exists = false;
 			XmlNodeList paramNodeList = _paramXMLDOC.GetElementsByTagName(PARAM);
 			Console.WriteLine("name: " + name);
-			Console.WriteLine("value: " + vAlue );
+			Console.WriteLine("value: " + value );
 			for(int i=0; i<paramNodeList.Count; i++)
 			{
 				bool isValue = false;
@@ -144,7 +144,7 @@ namespace jp.ac.vallano.pepm.entity.xml
 					{
 						isID = true;
 					}
-					if (paramNodeList[i].Attributes[j].Value.Equals(vAlue))
+					if (paramNodeList[i].Attributes[j].Value.Equals(value))
 					{
 						isValue = true;
 					}
@@ -153,13 +153,13 @@ namespace jp.ac.vallano.pepm.entity.xml
 				{
 					if (isValue)
 					{
-						b = true;
+						exists = true;
 						break;
 					}
 				}
 			}
-			Console.WriteLine("exists >>>>>>   "+b); 
-			return b;
+			Console.WriteLine("exists >>>>>>   "+exists); 
+			return exists;
 		}
 
 		//Remove parameter by ID
