@@ -92,7 +92,6 @@ namespace jp.ac.vallano.pepm.visualization
 		private void GetData(IVisualizerDataManager dataManager, ArrayList targetFiles, ArrayList metricDataTypes)
 		{
 			_metricsDataList = new ArrayList();
-			VisualizationParameters param = dataManager.LoadVisualizationParameters(this.Name);
 
 			
 			for(int i=0; i<targetFiles.Count; i++)
@@ -152,8 +151,7 @@ namespace jp.ac.vallano.pepm.visualization
 
 		public override object Clone()
 		{
-			RAWDataTableVisualizer clone = new RAWDataTableVisualizer();
-			return clone;
+			return new RAWDataTableVisualizer();
 		}
     }
 }

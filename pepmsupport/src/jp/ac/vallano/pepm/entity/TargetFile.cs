@@ -91,7 +91,7 @@ namespace jp.ac.vallano.pepm.entity
 			file.Extension = Extension;
 			file.AddedDate = AddedDate;
 
-			return (object)file;			
+			return file;
 		}
 
 	}

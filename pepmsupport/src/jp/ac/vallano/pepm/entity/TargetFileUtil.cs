@@ -32,7 +32,7 @@ namespace jp.ac.vallano.pepm.entity
 			targetFile.IsValid = valid;
 			targetFile.AddedDate = addedDate;
 
-			parent.Children.Add( (object)targetFile	);
+			parent.Children.Add(targetFile);
 
 			if(targetFile.IsDirectory)
 			{												
@@ -111,7 +111,6 @@ namespace jp.ac.vallano.pepm.entity
 			{
 				while(ienum.MoveNext())
 				{
-					TargetFile tf = (TargetFile)ienum.Current;					
 					UpdateTree((TargetFile)ienum.Current, previousTime, conn);
 				}
 			}
@@ -152,11 +151,11 @@ namespace jp.ac.vallano.pepm.entity
 					{						
 						TargetFile tf = (TargetFile)targetFile.Children[i];
 						if(ext == null || ext.Length == 0)
-							list.Add( (TargetFile)targetFile.Children[i] );
+							list.Add(tf);
 						else if( tf.Extension != null && tf.Extension.Equals(ext))
-							list.Add( (TargetFile)targetFile.Children[i] );	
+							list.Add(tf);
 
-						BuildChildrenList(list, (TargetFile)targetFile.Children[i], ext );
+						BuildChildrenList(list, tf, ext);
 					}
 		}		
 
@@ -168,9 +167,9 @@ namespace jp.ac.vallano.pepm.entity
 					{						
 						TargetFile tf = (TargetFile)targetFile.Children[i];
 						if( tf.Extension != null && exts.Contains(tf.Extension))
-							list.Add( (TargetFile)targetFile.Children[i] );	
+							list.Add(tf);
 
-						BuildChildrenList(list, (TargetFile)targetFile.Children[i], exts );
+						BuildChildrenList(list, tf, exts);
 					}
 		}		
 		
@@ -253,7 +252,7 @@ namespace jp.ac.vallano.pepm.entity
 
 			if(targetFile.Children != null)
 				for(int i=0; i<targetFile.Children.Count; i++)	
-					clone.Children.Add((object)CloneTree(clone, (TargetFile)targetFile.Children[i]));				
+					clone.Children.Add(CloneTree(clone, (TargetFile)targetFile.Children[i]));
 
 			return clone;
 		}

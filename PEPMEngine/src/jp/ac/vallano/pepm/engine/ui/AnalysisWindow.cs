@@ -827,7 +827,7 @@ namespace jp.ac.vallano.pepm.engine.ui
             _currentTargetFiles = new ArrayList();
             for (int i = 0; i < _targetFileListView.SelectedItems.Count; i++)
             {
-                _currentTargetFiles.Add((TargetFile)_targetFileListView.SelectedItems[i].Tag);
+                _currentTargetFiles.Add(_targetFileListView.SelectedItems[i].Tag);
             }
             UpdateControlStates();
             Cursor.Current = Cursors.Default;
@@ -932,7 +932,7 @@ namespace jp.ac.vallano.pepm.engine.ui
             _currentMetricDataTypes = new ArrayList();
             for (int i = 0; i < _metricsListView.SelectedItems.Count; i++)
             {
-                _currentMetricDataTypes.Add((MetricsDataType)_metricsListView.SelectedItems[i].Tag);
+                _currentMetricDataTypes.Add(_metricsListView.SelectedItems[i].Tag);
             }
             UpdateNoMetricsDataTextBox();
 
@@ -941,9 +941,7 @@ namespace jp.ac.vallano.pepm.engine.ui
 
         private ArrayList GetTargetTypes(MetricsDataType dataType)
         {
-            ArrayList fileTypes = new ArrayList();
-            fileTypes = (ArrayList)_dataManager.GetSupportedExtensions(getStartDateTime(), getEndDateTime(), dataType, this._dbConn);
-            return fileTypes;
+            return (ArrayList)_dataManager.GetSupportedExtensions(getStartDateTime(), getEndDateTime(), dataType, this._dbConn);
         }
         #endregion
 

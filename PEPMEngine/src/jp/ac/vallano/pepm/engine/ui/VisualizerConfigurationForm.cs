@@ -54,7 +54,7 @@ namespace jp.ac.vallano.pepm.engine.ui
 			_dataManager = dataManager;
 			this.Text = "Visuallizer Configuration - " + visualizer.Name;
 
-			VisualizationParameters vp = _dataManager.LoadVisualizationParameters(_visualizer.Name);;
+			VisualizationParameters vp = _dataManager.LoadVisualizationParameters(_visualizer.Name);
 
 			InitializeDateTimePickers( vp );
 			InitializePropertyDataGrid( vp );

@@ -393,7 +393,6 @@ namespace jp.ac.vallano.pepm.entity.xml
 					if (attributes[j].Name.Equals(ID) &&
 						attributes[j].Value.Equals(name))
 					{
-						string idValue = attributes[j].Value;
 						existsParam = true;
 					}
 

@@ -81,7 +81,7 @@ namespace jp.ac.vallano.pepm.entity.xml
 			}
 			catch (Exception e)
 			{
-				sp.ScanInterval = 0;
+				sp.Hour = 0;
 				Console.WriteLine("ScannerParametersXMLDAO.Load: " + e.Message);
 			}
 
@@ -91,7 +91,7 @@ namespace jp.ac.vallano.pepm.entity.xml
 			}
 			catch (Exception e)
 			{
-				sp.ScanInterval = 0;
+				sp.Minutes = 0;
 				Console.WriteLine("ScannerParametersXMLDAO.Load: " + e.Message);
 			}
 
