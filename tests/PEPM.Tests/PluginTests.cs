@@ -78,6 +78,7 @@ public class DroppedScanner : jp.ac.vallano.pepm.scan.ITimerBasedScanner
 
 				DataManager dataManager = new DataManager();
 				Place.AwaitScan(new Scheduler(dataManager));
+				Assert.Single(PluginManager.Instance.GetScanners(PluginManager.TIMER_BASED_SCANNER).Cast<IScanner>(), s => s.Filename == "DroppedScanner.dll");
 				Assert.Single(dataManager.Get(new DateTime(2000, 1, 1), DateTime.Now.AddDays(1), "DroppedScanner", MetricsDataType.TYPE_INTEGER_LOC));
 				Place.OpenAnalysisWindow(dataManager).Dispose();
 

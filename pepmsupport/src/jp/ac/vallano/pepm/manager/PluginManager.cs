@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Collections;
 using jp.ac.vallano.pepm.scan;
 using jp.ac.vallano.pepm.visualization;
@@ -172,6 +173,7 @@ namespace jp.ac.vallano.pepm.manager
 			}
 		}
 
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		public static void PluginFolderUpdated(Object source, System.IO.FileSystemEventArgs e)
 		{							
 			Console.WriteLine("PluginFolderUpdated -> File: " +  e.FullPath + " " + e.ChangeType);			
