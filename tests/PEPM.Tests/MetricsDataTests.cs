@@ -16,6 +16,14 @@ namespace jp.ac.vallano.pepm.tests
 		private static readonly DateTime T2 = new DateTime(2006, 5, 2, 10, 0, 0);
 		private static readonly DateTime T3 = new DateTime(2006, 5, 3, 10, 0, 0);
 
+		private static int Count(FbConnection conn, string sql)
+		{
+			using (FbCommand cmd = new FbCommand(sql, conn))
+			{
+				return Convert.ToInt32(cmd.ExecuteScalar());
+			}
+		}
+
 		[Fact]
 		public void ARangeHoldsTheRunsOnItsBoundsOfTheFileAndTypeAsked()
 		{
@@ -31,8 +39,11 @@ namespace jp.ac.vallano.pepm.tests
 				.Cast<MetricsData>().Select(d => d.Value).OrderBy(v => v).ToArray());
 			Assert.Empty(dataManager.Get(T1.AddSeconds(1), T2.AddSeconds(-1), "/p/a.c", MetricsDataType.TYPE_INTEGER_FILE_SIZE));
 
-			// a path longer than the column is not stored, and the caller is told
+			// a path longer than the column is not stored, the caller is told, and the connection opened for it is closed
 			Assert.ThrowsAny<FbException>(() => Place.Measure(dataManager, "/p/" + new string('a', 300), T1, "1", MetricsDataType.TYPE_INTEGER_FILE_SIZE));
+			FbConnection conn = DBManager.GetFbConnection();
+			Place.Until(() => Count(conn, "SELECT COUNT(*) FROM MON$ATTACHMENTS WHERE MON$ATTACHMENT_ID <> CURRENT_CONNECTION AND MON$SYSTEM_FLAG = 0") == 0);
+			DBManager.CloseDBConnection(conn);
 		}
 
 		[Fact]
@@ -53,6 +64,11 @@ namespace jp.ac.vallano.pepm.tests
 			Assert.Equal(T2, dataManager.FindFirstMetricsDataAfterDate(T2, "/p/a.c", MetricsDataType.TYPE_INTEGER_FILE_SIZE, conn).RunDate);
 			Assert.Null(dataManager.FindFirstMetricsDataBeforeDate(T1.AddSeconds(-1), "/p/a.c", MetricsDataType.TYPE_INTEGER_FILE_SIZE, conn));
 			Assert.Null(dataManager.FindFirstMetricsDataAfterDate(T3.AddSeconds(1), "/p/a.c", MetricsDataType.TYPE_INTEGER_FILE_SIZE, conn));
+			Assert.Equal(3, dataManager.Get(T1, T3, "/p/a.c", MetricsDataType.TYPE_INTEGER_FILE_SIZE, conn).Count);
+
+			// the lookups leave no statement or transaction open on the connection, only the count's own
+			Assert.Equal(1, Count(conn, "SELECT COUNT(*) FROM MON$STATEMENTS WHERE MON$ATTACHMENT_ID = CURRENT_CONNECTION"));
+			Assert.Equal(1, Count(conn, "SELECT COUNT(*) FROM MON$TRANSACTIONS WHERE MON$ATTACHMENT_ID = CURRENT_CONNECTION"));
 			DBManager.CloseDBConnection(conn);
 		}
 

@@ -27,6 +27,7 @@ namespace jp.ac.vallano.pepm.tests
 			parameters.IsValid = true;
 			parameters.TargetTypes = new ArrayList(new[] { ".c", ".h" });
 			parameters.SetParameter("Depth", "3");
+			parameters.SetParameter("Note", null);
 			dataManager.SaveScannerParameters(parameters);
 			ScannerParameters loaded = dataManager.LoadScannerParameters("Custom");
 			Assert.Equal(15, loaded.ScanInterval);
@@ -35,8 +36,9 @@ namespace jp.ac.vallano.pepm.tests
 			Assert.Equal(30, loaded.Minutes);
 			Assert.True(loaded.IsValid);
 			Assert.Equal(new[] { ".c", ".h" }, loaded.TargetTypes.Cast<string>().ToArray());
-			Assert.Equal(new[] { "Depth" }, loaded.GetParameterKeys().Cast<string>().ToArray());
+			Assert.Equal(new[] { "Depth", "Note" }, loaded.GetParameterKeys().Cast<string>().OrderBy(k => k).ToArray());
 			Assert.Equal("3", loaded.GetParameter("Depth"));
+			Assert.Equal("", loaded.GetParameter("Note"));
 
 			File.WriteAllText(Path.Combine(dir, "xml/scanner/Sparse.xml"),
 				"<Params><Param ID=\"TargetTypes\" VALUE=\"\" Type=\"Collection\"><Item>.java</Item></Param></Params>");
@@ -57,6 +59,7 @@ namespace jp.ac.vallano.pepm.tests
 			parameters.Owner = "Dates";
 			parameters.StartDate = new DateTime(2006, 5, 25, 9, 30, 15, 5);
 			parameters.EndDate = new DateTime(2006, 5, 26, 18, 0, 0, 450);
+			parameters.SetParameter("Note", null);
 			CultureInfo culture = CultureInfo.CurrentCulture;
 			CultureInfo.CurrentCulture = new CultureInfo("en-US"); // its times end with AM/PM
 			try
@@ -65,6 +68,7 @@ namespace jp.ac.vallano.pepm.tests
 				VisualizationParameters loaded = dataManager.LoadVisualizationParameters("Dates");
 				Assert.Equal(parameters.StartDate, loaded.StartDate);
 				Assert.Equal(parameters.EndDate, loaded.EndDate);
+				Assert.Equal("", loaded.GetParameter("Note"));
 			}
 			finally
 			{

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.CodeDom.Compiler;
 using System.Data;
 using System.Drawing;
@@ -49,6 +50,25 @@ public class DroppedScanner : jp.ac.vallano.pepm.scan.ITimerBasedScanner
 	public int TimeInterval { get { return 5; } set {} }
 }";
 
+		// A timer-based scanner whose run lasts until DroppedScanner is loaded.
+		private class WaitingScanner : ITimerBasedScanner
+		{
+			public volatile bool Running;
+			public void Execute(TargetFile targetFile, IScannerDataManager dataManager, DateTime runDate)
+			{
+				Running = true;
+				Place.Until(() => PluginManager.Instance.GetScanners(PluginManager.TIMER_BASED_SCANNER).Cast<IScanner>().Any(s => s.Name == "DroppedScanner"));
+			}
+			public void Suspend() {}
+			public void ShowConfigurationDialog() {}
+			public bool HasConfigrationDialog() { return false; }
+			public string Name { get { return "WaitingScanner"; } set {} }
+			public string Filename { get; set; }
+			public ICollection SupportedFileExtensions { get; set; }
+			public ScannerParameters DefaultParameters { get; set; }
+			public int TimeInterval { get; set; }
+		}
+
 		[Fact]
 		public void AScannerDroppedIntoThePluginFolderIsLoadedAndRunByTheNextScan()
 		{
@@ -63,8 +83,14 @@ public class DroppedScanner : jp.ac.vallano.pepm.scan.ITimerBasedScanner
 			Assert.Empty(results.Errors);
 
 			PluginManager.StartObservation();
+			WaitingScanner waiting = new WaitingScanner();
 			try
 			{
+				// dropped while a scan runs
+				PluginManager.Instance.GetScanners(PluginManager.TIMER_BASED_SCANNER).Add(waiting);
+				DataManager dataManager = new DataManager();
+				Scheduler scheduler = new Scheduler(dataManager);
+				Place.Until(() => waiting.Running);
 				// copied slowly: the first half, then the rest
 				byte[] image = File.ReadAllBytes(built);
 				using (FileStream copy = File.Create(dropped))
@@ -75,27 +101,33 @@ public class DroppedScanner : jp.ac.vallano.pepm.scan.ITimerBasedScanner
 					copy.Write(image, image.Length / 2, image.Length - image.Length / 2);
 				}
 				Place.Until(() => PluginManager.Instance.GetScanners(PluginManager.TIMER_BASED_SCANNER).Cast<IScanner>().Any(s => s.Filename == "DroppedScanner.dll"));
+				Place.AwaitScan(scheduler);
 
-				DataManager dataManager = new DataManager();
-				Place.AwaitScan(new Scheduler(dataManager));
+				scheduler.Scan();
+				Place.Until(() => dataManager.Get(new DateTime(2000, 1, 1), DateTime.Now.AddDays(1), "DroppedScanner", MetricsDataType.TYPE_INTEGER_LOC).Count == 1);
+				Place.Until(() => !scheduler.IsRunning);
+				PluginManager.Instance.GetScanners(PluginManager.TIMER_BASED_SCANNER).Remove(waiting);
 				Assert.Single(PluginManager.Instance.GetScanners(PluginManager.TIMER_BASED_SCANNER).Cast<IScanner>(), s => s.Filename == "DroppedScanner.dll");
-				Assert.Single(dataManager.Get(new DateTime(2000, 1, 1), DateTime.Now.AddDays(1), "DroppedScanner", MetricsDataType.TYPE_INTEGER_LOC));
 				Place.OpenAnalysisWindow(dataManager).Dispose();
 
-				// Scanners ... sorted by name: the first row is DroppedScanner, shown with the form's defaults, not FileSizeScanner's
+				// Scanners ... sorted by name: the first row is DroppedScanner, shown with the form's defaults, not FileSizeScanner's;
+				// OK saves the interval edited for FileSizeScanner before
 				ScannerConfigurationForm form = ScannerConfigurationTests.OpenFileSizeScanner(dataManager);
+				((Control)Place.Get(form, "_intervalComboBox")).Text = "20";
 				DataGrid grid = (DataGrid)Place.Get(form, "_scannersDataGrid");
 				((DataView)((CurrencyManager)grid.BindingContext[grid.DataSource, grid.DataMember]).List).Sort = "Scanner";
 				Rectangle cell = grid.GetCellBounds(0, 0);
 				Place.Call(form, "_scannersDataGrid_MouseUp", grid, new MouseEventArgs(MouseButtons.Left, 1, cell.X + 2, cell.Y + 2, 0));
 				Assert.Equal("DroppedScanner [Timer-Based Scanner]", ((Control)Place.Get(form, "_paramGroupBox")).Text);
 				Assert.Empty(((ListBox)Place.Get(form, "_selectedTypesListBox")).Items);
-				form.Dispose();
+				((Button)Place.Get(form, "_okButton")).PerformClick();
+				Assert.Equal(20, dataManager.LoadScannerParameters("FileSizeScanner").ScanInterval);
 			}
 			finally
 			{
 				((FileSystemWatcher)Place.Get(typeof(PluginManager), "_watcher")).EnableRaisingEvents = false;
 				File.Delete(dropped);
+				PluginManager.Instance.GetScanners(PluginManager.TIMER_BASED_SCANNER).Remove(waiting);
 				PluginManager.Instance.GetScanners(PluginManager.TIMER_BASED_SCANNER).Remove(
 					PluginManager.Instance.GetScanners(PluginManager.TIMER_BASED_SCANNER).Cast<IScanner>().FirstOrDefault(s => s.Name == "DroppedScanner"));
 			}

@@ -383,11 +383,18 @@ namespace jp.ac.vallano.pepm.engine
 		}
 		
 		private ICollection getScanners(){
-			return _scanners;
+			//プラグインフォルダの監視スレッドが追加しても，このスキャンはコピーを回す．
+			lock(_scanners.SyncRoot){
+				return new ArrayList(_scanners);
+			}
 		}
 
 		//定周期で呼ばれて，別のスレッドでスキャンを行う．
 		private void OnTimedEvent(object source, System.Timers.ElapsedEventArgs e)	{
+			//前回のスキャンがまだ終わっていなければ，このスキャンは行わない．
+			if( _isRunning ){
+				return;
+			}
 			_currentScanTime = e.SignalTime;
 			Scan();
 		}

@@ -65,8 +65,14 @@ namespace jp.ac.vallano.pepm.engine
             {
                 _superRoot.Children = null;  // 一度リセット
                 FbConnection conn = DBManager.GetFbConnection();
-                TargetFileUtil.BuildTreeFromDB(_superRoot, conn);
-                DBManager.CloseDBConnection(conn);
+                try
+                {
+                    TargetFileUtil.BuildTreeFromDB(_superRoot, conn);
+                }
+                finally
+                {
+                    DBManager.CloseDBConnection(conn);
+                }
             }
             finally
             {
@@ -89,8 +95,14 @@ namespace jp.ac.vallano.pepm.engine
                 TargetFile subRoot = TargetFileUtil.BuildTree(path, _superRoot, valid, addedDate);
 
                 FbConnection conn = DBManager.GetFbConnection();
-                TargetFileUtil.AddTargetFileToDB(subRoot, conn);
-                DBManager.CloseDBConnection(conn);
+                try
+                {
+                    TargetFileUtil.AddTargetFileToDB(subRoot, conn);
+                }
+                finally
+                {
+                    DBManager.CloseDBConnection(conn);
+                }
             }
             finally
             {
@@ -110,8 +122,14 @@ namespace jp.ac.vallano.pepm.engine
             try
             {
                 FbConnection conn = DBManager.GetFbConnection();
-                TargetFileUtil.UpdateTree(_superRoot, previousTime, conn);
-                DBManager.CloseDBConnection(conn);
+                try
+                {
+                    TargetFileUtil.UpdateTree(_superRoot, previousTime, conn);
+                }
+                finally
+                {
+                    DBManager.CloseDBConnection(conn);
+                }
             }
             finally
             {
@@ -150,8 +168,14 @@ namespace jp.ac.vallano.pepm.engine
                 if (tf != null)
                 {
                     FbConnection conn = DBManager.GetFbConnection();
-                    TargetFileUtil.DeleteTargetFileFromDB(tf, conn);
-                    DBManager.CloseDBConnection(conn);
+                    try
+                    {
+                        TargetFileUtil.DeleteTargetFileFromDB(tf, conn);
+                    }
+                    finally
+                    {
+                        DBManager.CloseDBConnection(conn);
+                    }
                     _superRoot.Children.Remove(tf);
                 }
             }

@@ -128,7 +128,7 @@ namespace jp.ac.vallano.pepm.entity
 		{
 			if (_paramHashtable.ContainsKey(key))
 			{
-				return _paramHashtable[key].ToString();
+				return (string)_paramHashtable[key];
 			}
 			return null;
 		}

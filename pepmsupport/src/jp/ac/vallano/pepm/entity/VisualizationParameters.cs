@@ -54,7 +54,7 @@ namespace jp.ac.vallano.pepm.entity
         public string GetParameter(string key)
         {
             if (_paramHashtable.ContainsKey(key))
-                return _paramHashtable[key].ToString();
+                return (string)_paramHashtable[key];
             else
                 return null;
         }

@@ -59,8 +59,15 @@ namespace jp.ac.vallano.pepm.manager
 		{	
 			FbConnection conn = DBManager.GetFbConnection();
 			ScannerHistoryDBDAO scannerDAO = new ScannerHistoryDBDAO();
-			ScannerHistory history = scannerDAO.FindScannerHistory(name, conn);
-			DBManager.CloseDBConnection(conn);
+			ScannerHistory history;
+			try
+			{
+				history = scannerDAO.FindScannerHistory(name, conn);
+			}
+			finally
+			{
+				DBManager.CloseDBConnection(conn);
+			}
 
 			return history;
 		}
@@ -74,16 +81,21 @@ namespace jp.ac.vallano.pepm.manager
 			FbConnection conn = DBManager.GetFbConnection();
 			ScannerHistoryDBDAO scannerDAO = new ScannerHistoryDBDAO();
 
-			if (scannerDAO.FindScannerHistory(history.ScannerName, conn) == null)
+			try
 			{
-				scannerDAO.InsertScannerHistory(history, conn);
+				if (scannerDAO.FindScannerHistory(history.ScannerName, conn) == null)
+				{
+					scannerDAO.InsertScannerHistory(history, conn);
+				}
+				else
+				{
+					scannerDAO.UpdateScannerHistory(history, history.ScannerName, conn);
+				}
 			}
-			else
+			finally
 			{
-				scannerDAO.UpdateScannerHistory(history, history.ScannerName, conn);
+				DBManager.CloseDBConnection(conn);
 			}
-
-			DBManager.CloseDBConnection(conn);
 
 		}
 		
@@ -97,9 +109,14 @@ namespace jp.ac.vallano.pepm.manager
 		{
 			FbConnection myConnection = DBManager.GetFbConnection();
 			MetricsDataDBDAO metricsDataDb = new MetricsDataDBDAO();
-			metricsDataDb.InsertMetricsData(metric, myConnection);
-
-			DBManager.CloseDBConnection( myConnection );
+			try
+			{
+				metricsDataDb.InsertMetricsData(metric, myConnection);
+			}
+			finally
+			{
+				DBManager.CloseDBConnection( myConnection );
+			}
 		}
 
 		/// <summary>
@@ -113,8 +130,15 @@ namespace jp.ac.vallano.pepm.manager
 		public ICollection Get(DateTime startDate, DateTime endDate, string path, MetricsDataType type)
 		{			
 			FbConnection myConnection = DBManager.GetFbConnection();
-			ICollection data = Get(startDate, endDate, path, type, myConnection);
-			DBManager.CloseDBConnection( myConnection );
+			ICollection data;
+			try
+			{
+				data = Get(startDate, endDate, path, type, myConnection);
+			}
+			finally
+			{
+				DBManager.CloseDBConnection( myConnection );
+			}
 
 			return data;		
 		}

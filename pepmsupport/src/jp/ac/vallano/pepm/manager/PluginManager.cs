@@ -127,8 +127,9 @@ namespace jp.ac.vallano.pepm.manager
 					{
 						ITimerBasedScanner tbs = (ITimerBasedScanner)pluginObject;
 						tbs.Filename = filename+".dll";
-						if(!_timerBasedScanners.Contains(tbs))
-							_timerBasedScanners.Add(tbs);
+						lock(_timerBasedScanners.SyncRoot)
+							if(!_timerBasedScanners.Contains(tbs))
+								_timerBasedScanners.Add(tbs);
 					}
 
 					if(pluginObject is IRealTimeScanner)

@@ -68,6 +68,7 @@ namespace jp.ac.vallano.pepm.engine.ui
         private IScanner    _currentScanner;
         private DataManager _dataManager;
         private System.Collections.ICollection _realTimeScanners;
+        private System.Collections.Hashtable _editedParameters;
 
 		/// <summary>
 		/// Required designer variable.
@@ -88,6 +89,7 @@ namespace jp.ac.vallano.pepm.engine.ui
 			BuildScannerList();
 			BuildScannerTable();
 			_selectedFileList = new System.Collections.ArrayList();
+			_editedParameters = new System.Collections.Hashtable();
 			this._paramGroupBox.Text = NO_SCANNER;
 			UpdateParamControls(false);
 		}
@@ -592,8 +594,12 @@ namespace jp.ac.vallano.pepm.engine.ui
 		{
 			jp.ac.vallano.pepm.manager.DataManager manager = new jp.ac.vallano.pepm.manager.DataManager();
             
-            // load the scanner parameters from file
-			ScannerParameters parameters = manager.LoadScannerParameters(scannerName);
+            // the parameters edited since the form opened, else those of the file
+			ScannerParameters parameters = (ScannerParameters)_editedParameters[scannerName];
+			if(parameters == null)
+			{
+				parameters = manager.LoadScannerParameters(scannerName);
+			}
             if (parameters == null)
             {
                 // never saved: the form's defaults, enabled as the scheduler runs it
@@ -741,11 +747,10 @@ namespace jp.ac.vallano.pepm.engine.ui
 			}
 
 			// target file types
-			param.TargetTypes = _selectedFileList;
+			param.TargetTypes = new System.Collections.ArrayList(_selectedFileList);
 
-			//update the parameters
-			ScannerParametersXMLDAO dao = new ScannerParametersXMLDAO();
-			dao.Save(param);
+			//keep the parameters until OK saves those of every scanner edited
+			_editedParameters[param.Owner] = param;
 		}
 
 		#region eventHandler
@@ -797,6 +802,13 @@ namespace jp.ac.vallano.pepm.engine.ui
 		private void _okButton_Click(object sender, System.EventArgs e)
 		{
 			SaveParameters();
+
+			//update the parameters
+			ScannerParametersXMLDAO dao = new ScannerParametersXMLDAO();
+			foreach(ScannerParameters param in _editedParameters.Values)
+			{
+				dao.Save(param);
+			}
 			Dispose();
 		}
 
@@ -846,6 +858,8 @@ namespace jp.ac.vallano.pepm.engine.ui
 			int row = hit.Row;
 			if(row >= 0) 
 			{
+				// keep the edits of the scanner shown until now
+				SaveParameters();
 				string name = grid[row, 0].ToString();
 				for(int i=0; i<this._scannerList.Count; i++) 
 				{

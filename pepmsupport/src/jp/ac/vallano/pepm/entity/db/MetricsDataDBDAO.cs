@@ -149,7 +149,8 @@ namespace jp.ac.vallano.pepm.entity.db
 				cmd.Parameters.Add(PARAM_METRICS_TYPE, FbDbType.VarChar).Value = metricsType.TypeName;
 				cmd.Parameters.Add(PARAM_FILE_PATH, FbDbType.VarChar).Value = filePath;
 				
-				FbDataReader r = cmd.ExecuteReader();
+				using (cmd)
+				using (FbDataReader r = cmd.ExecuteReader())
 				while (r.Read()) {
 					MetricsData data = new MetricsData();
 					data.Creator = r.GetString(0);
@@ -194,7 +195,8 @@ namespace jp.ac.vallano.pepm.entity.db
 				cmd.Parameters.Add(PARAM_METRICS_TYPE, FbDbType.VarChar).Value = metricsType.TypeName;
 				cmd.Parameters.Add(PARAM_FILE_PATH, FbDbType.VarChar).Value = filePath;
 				
-				FbDataReader r = cmd.ExecuteReader();
+				using (cmd)
+				using (FbDataReader r = cmd.ExecuteReader())
 				if (r.Read()) {
 					data = new MetricsData();
 					data.Creator = r.GetString(0);
@@ -238,7 +240,8 @@ namespace jp.ac.vallano.pepm.entity.db
 				cmd.Parameters.Add(PARAM_METRICS_TYPE, FbDbType.VarChar).Value = metricsType.TypeName;
 				cmd.Parameters.Add(PARAM_FILE_PATH, FbDbType.VarChar).Value = filePath;
 				
-				FbDataReader r = cmd.ExecuteReader();
+				using (cmd)
+				using (FbDataReader r = cmd.ExecuteReader())
 				if (r.Read()) {
 					data = new MetricsData();
 					data.Creator = r.GetString(0);
@@ -298,7 +301,8 @@ namespace jp.ac.vallano.pepm.entity.db
 				cmd.Parameters.Add(PARAM_METRICS_NAME, FbDbType.VarChar).Value = metricsType.MetricsName;
 				cmd.Parameters.Add(PARAM_METRICS_TYPE, FbDbType.VarChar).Value = metricsType.TypeName;
 				
-				FbDataReader r = cmd.ExecuteReader();
+				using (cmd)
+				using (FbDataReader r = cmd.ExecuteReader())
 				while (r.Read()) {
 					if (!list.Contains(r.GetString(0))) {
 						list.Add(r.GetString(0));

@@ -108,13 +108,15 @@ namespace jp.ac.vallano.pepm.entity.db
 				FbCommand cmd = new FbCommand(sql, conn);
 				cmd.Parameters.Add(PARAM_SCAN_NAME, FbDbType.VarChar).Value = DUMMY_SCAN_NAME;
 				
-				FbDataReader r = cmd.ExecuteReader();
+				using (cmd)
+				using (FbDataReader r = cmd.ExecuteReader())
 				if (r.Read()) {
 					history.PreviousScanTime = r.GetDateTime(1);
 				} else {
 					history = null;
 				}
 			} catch (Exception e) {
+				history = null;
 				System.Console.WriteLine("ScanHistoryDBDAO.FindScannedHistory: " + e.Message);
 				System.Console.WriteLine(e.StackTrace);
 			}

@@ -104,7 +104,8 @@ namespace jp.ac.vallano.pepm.entity.db
 				FbCommand cmd = new FbCommand(sql, conn);
 				cmd.Parameters.Add(PARAM_SCANNER_NAME, FbDbType.VarChar).Value = name;
 				
-				FbDataReader r = cmd.ExecuteReader();
+				using (cmd)
+				using (FbDataReader r = cmd.ExecuteReader())
 				if (r.Read()) {
 					history.ScannerName = r.GetString(0);
 					history.PreviousRunTime = r.GetDateTime(1);
@@ -112,6 +113,7 @@ namespace jp.ac.vallano.pepm.entity.db
 					history = null;
 				}
 			} catch (Exception e) {
+				history = null;
 				System.Console.WriteLine("ScannerHistoryDBDAO.FindScannedHistory: " + e.Message);
 				System.Console.WriteLine(e.StackTrace);
 			}

@@ -226,10 +226,10 @@ namespace jp.ac.vallano.pepm.entity.db
 				FbCommand cmd = new FbCommand(find, conn);
 				cmd.Parameters.Add(PARAM_PARENT_PATH, FbDbType.VarChar).Value = parentPath;
 				
-				FbDataReader dr = cmd.ExecuteReader();
-
 				TargetFile targetFile;
 
+				using (cmd)
+				using (FbDataReader dr = cmd.ExecuteReader())
 				while (dr.Read())
 				{
 					targetFile = new TargetFile();

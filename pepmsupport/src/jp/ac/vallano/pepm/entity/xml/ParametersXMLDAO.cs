@@ -96,10 +96,15 @@ namespace jp.ac.vallano.pepm.entity.xml
 			
 			_paramXMLDOC = new XmlDocument();
 			_paramXMLDOC.XmlResolver = null;
-			_paramXMLDOC.Load(fileStream);
-
-			// close FilStream
-			fileStream.Close();
+			try
+			{
+				_paramXMLDOC.Load(fileStream);
+			}
+			finally
+			{
+				// close FilStream
+				fileStream.Close();
+			}
 		}
 
 		//Create the XML file if not exist
@@ -123,6 +128,7 @@ namespace jp.ac.vallano.pepm.entity.xml
 			catch (Exception e)
 			{
 				Console.WriteLine("ParametersXMLDAO.createFileListXML: " + e.Message);
+				throw;
 			}
 		}
 
@@ -140,11 +146,13 @@ namespace jp.ac.vallano.pepm.entity.xml
 				for(int j=0; j<paramNodeList[i].Attributes.Count; j++)
 				{
 					Console.WriteLine("attribute["+j+"]: " + paramNodeList[i].Attributes[j].Value);
-					if (paramNodeList[i].Attributes[j].Value.Equals(name))
+					if (paramNodeList[i].Attributes[j].Name.Equals(ID) &&
+						paramNodeList[i].Attributes[j].Value.Equals(name))
 					{
 						isID = true;
 					}
-					if (paramNodeList[i].Attributes[j].Value.Equals(value))
+					if (paramNodeList[i].Attributes[j].Name.Equals(VALUE) &&
+						paramNodeList[i].Attributes[j].Value.Equals(value))
 					{
 						isValue = true;
 					}
@@ -171,7 +179,8 @@ namespace jp.ac.vallano.pepm.entity.xml
 			{
 				for(int j=0; j<paramNodeList[i].Attributes.Count; j++)
 				{
-					if (paramNodeList[i].Attributes[j].Value.Equals(name))
+					if (paramNodeList[i].Attributes[j].Name.Equals(ID) &&
+						paramNodeList[i].Attributes[j].Value.Equals(name))
 					{
 						index = i;
 						break;
