@@ -1,6 +1,6 @@
 using System;
-using System.Collections;
 using System.CodeDom.Compiler;
+using System.Collections;
 using System.Data;
 using System.Drawing;
 using System.IO;
@@ -104,10 +104,9 @@ public class DroppedScanner : jp.ac.vallano.pepm.scan.ITimerBasedScanner
 				Place.AwaitScan(scheduler);
 
 				scheduler.Scan();
-				Place.Until(() => dataManager.Get(new DateTime(2000, 1, 1), DateTime.Now.AddDays(1), "DroppedScanner", MetricsDataType.TYPE_INTEGER_LOC).Count == 1);
-				Place.Until(() => !scheduler.IsRunning);
-				PluginManager.Instance.GetScanners(PluginManager.TIMER_BASED_SCANNER).Remove(waiting);
+				Place.Until(() => dataManager.Get(new DateTime(2000, 1, 1), DateTime.Now.AddDays(1), "DroppedScanner", MetricsDataType.TYPE_INTEGER_LOC).Count > 0 && !scheduler.IsRunning);
 				Assert.Single(PluginManager.Instance.GetScanners(PluginManager.TIMER_BASED_SCANNER).Cast<IScanner>(), s => s.Filename == "DroppedScanner.dll");
+				Assert.Single(dataManager.Get(new DateTime(2000, 1, 1), DateTime.Now.AddDays(1), "DroppedScanner", MetricsDataType.TYPE_INTEGER_LOC));
 				Place.OpenAnalysisWindow(dataManager).Dispose();
 
 				// Scanners ... sorted by name: the first row is DroppedScanner, shown with the form's defaults, not FileSizeScanner's;
